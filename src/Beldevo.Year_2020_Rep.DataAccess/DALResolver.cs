@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+
+namespace Beldevo.Year_2020_Rep.DataAccess
+{
+    /// <summary>
+    /// 数据访问层实现的解析器
+    /// </summary>
+    public class DALResolver
+    {
+        private static DALResolver _Instance = null;
+        public static DALResolver Instance
+        {
+            get
+            {
+                if (_Instance == null)
+                {
+                    _Instance = new DALResolver();
+                }
+                return _Instance;
+            }
+        }
+
+        private Dictionary<Type, object> _Implements = new Dictionary<Type, object>();
+
+        /// <summary>
+        /// 注册数据访问接口的实现
+        /// </summary>
+        public void Register<T>(T implement) where T : class
+        {
+            _Implements[typeof(T)] = implement;
+        }
+
+        /// <summary>
+        /// 取得数据访问接口的实现
+        /// </summary>
+        public T Resolve<T>() where T : class
+        {
+            object implement;
+            if (!_Implements.TryGetValue(typeof(T), out implement))
+                throw new InvalidOperationException("未注册的数据访问接口: " + typeof(T).FullName);
+            return (T)implement;
+        }
+    }
+}
