@@ -43,19 +43,19 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             switch (arg)
             {
                 case "editgjcf":
-                    if (this.cx != null && this.viewModel.SelectedSettingItem != null)
+                    if (this.OnEditingGJCFHandler != null && this.viewModel.SelectedSettingItem != null)
                     {
                         JTableLib.Common.GJCFEventArgs args = new GJCFEventArgs();
                         args.Setting = this.viewModel.SelectedSettingItem;
-                        this.cx(this, args);
+                        this.OnEditingGJCFHandler(this, args);
                     }
                     break;
                 case "gjcf":
-                    if (this.cw != null && this.viewModel.SelectedSettingItem != null)
+                    if (this.OnCreatingGJCFHandler != null && this.viewModel.SelectedSettingItem != null)
                     {
                         JTableLib.Common.GJCFEventArgs args = new GJCFEventArgs();
                         args.Setting = this.viewModel.SelectedSettingItem;
-                        this.cw(this, args);
+                        this.OnCreatingGJCFHandler(this, args);
                     }
                     break;
                 case "saveTemp":
@@ -270,9 +270,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         JTableContext.Instance.DataAchieve.DeleteValidtip(JTableContext.Instance.Setting.DWDM);//转制后必须重新校验
                         var tbnames = JTableContext.Instance.ReporterSetting.Tables.FindAll(itor => itor.IsGJCF).Select(itor => itor.DataTableName).ToArray<string>(); ;
                         JTableContext.Instance.DataAchieve.DeleteDatatables(tbnames, JTableContext.Instance.Setting.DWDM);//清除个机财分数据
-                        if (this.df != null)
+                        if (this.OnZXXCFModeSwitchedHandler != null)
                         {
-                            this.df(this, JTableContext.Instance.Setting);
+                            this.OnZXXCFModeSwitchedHandler(this, JTableContext.Instance.Setting);
                         }
                     }
                     break;
@@ -286,9 +286,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         string[] tables = (from iterator in JTableContext.Instance.ReporterSetting.Tables
                                            select iterator.DataTableName).Distinct().ToArray();
                         JTableContext.Instance.DataAchieve.DeleteDataStateVaildTipWithJTable(tables, JTableContext.Instance.Setting.DWDM);
-                        if (this.cy != null)
+                        if (this.OnDataClearHandler != null)
                         {
-                            this.cy(this, JTableContext.Instance.Setting);
+                            this.OnDataClearHandler(this, JTableContext.Instance.Setting);
                         }
                     }
                     break;
@@ -330,22 +330,22 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     this.viewModel.SelectedSettingItem = this.viewModel.Items[this.viewModel.Items.Count - 1];
                     break;
                 case "print":
-                    if (this.dc != null)
+                    if (this.OnPrintHandler != null)
                     {
-                        this.dc(this, string.Format("{3}年_{0}_{1}_{2}", JTableContext.Instance.Setting.DQDM, JTableContext.Instance.Setting.DWDM, JTableContext.Instance.Setting.DWMC, UserContext.Instance.CurrentYear), ExportExcelEach());
+                        this.OnPrintHandler(this, string.Format("{3}年_{0}_{1}_{2}", JTableContext.Instance.Setting.DQDM, JTableContext.Instance.Setting.DWDM, JTableContext.Instance.Setting.DWMC, UserContext.Instance.CurrentYear), ExportExcelEach());
                     }
                     break;
                 case "printPreview":
-                    if (this.dd != null)
+                    if (this.OnPrintPreviewHandler != null)
                     {
-                        this.dd(this, string.Format("{3}年_{0}_{1}_{2}", JTableContext.Instance.Setting.DQDM, JTableContext.Instance.Setting.DWDM, JTableContext.Instance.Setting.DWMC, UserContext.Instance.CurrentYear), ExportExcelEach());
+                        this.OnPrintPreviewHandler(this, string.Format("{3}年_{0}_{1}_{2}", JTableContext.Instance.Setting.DQDM, JTableContext.Instance.Setting.DWDM, JTableContext.Instance.Setting.DWMC, UserContext.Instance.CurrentYear), ExportExcelEach());
                     }
                     break;
                 case "comparesetting":
-                    if (this.cz != null)
+                    if (this.OnDataCompareSettingHandler != null)
                     {
                         this.ButtonAction = true;
-                        this.cz(this, JTableContext.Instance.Setting);
+                        this.OnDataCompareSettingHandler(this, JTableContext.Instance.Setting);
                     }
                     break;
                 case "jsdr":
@@ -355,15 +355,15 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     initLastData();
                     break;
                 case "dbreason":
-                    if (this.da != null)
+                    if (this.OnDataDbReasonHandler != null)
                     {
-                        this.da(this, JTableContext.Instance.Setting);
+                        this.OnDataDbReasonHandler(this, JTableContext.Instance.Setting);
                     }
                     break;
                 case "lookupmergedschool":
-                    if (this.db != null)
+                    if (this.OnLookupMergedSchoolHandler != null)
                     {
-                        this.db(this, JTableContext.Instance.Setting);
+                        this.OnLookupMergedSchoolHandler(this, JTableContext.Instance.Setting);
                     }
                     break;
             }

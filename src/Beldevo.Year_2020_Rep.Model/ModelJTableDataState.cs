@@ -110,7 +110,7 @@ namespace Beldevo.Year_2020_Rep.Model
         /// <summary>
         /// 填报人
         /// </summary>
-        private string _TBR;
+        private string _TBR = string.Empty;
         public string TBR
         {
             get { return _TBR; }
@@ -120,7 +120,7 @@ namespace Beldevo.Year_2020_Rep.Model
         /// <summary>
         /// 负责人
         /// </summary>
-        private string _FZR;
+        private string _FZR = string.Empty;
         public string FZR
         {
             get { return _FZR; }
@@ -130,7 +130,7 @@ namespace Beldevo.Year_2020_Rep.Model
         /// <summary>
         /// 联系电话
         /// </summary>
-        private string _TEL;
+        private string _TEL = string.Empty;
         public string TEL
         {
             get { return _TEL; }

@@ -469,10 +469,10 @@ namespace Beldevo.Year_2020_Rep.JTableLib
 
             }
             ClearDirty();
-            if (UserContext.Instance.ComparSetting == null && cz != null)
+            if (UserContext.Instance.ComparSetting == null && OnDataCompareSettingHandler != null)
             {
                 ButtonAction = false;
-                cz(this, JTableContext.Instance.Setting);
+                OnDataCompareSettingHandler(this, JTableContext.Instance.Setting);
             }
         }
         /// <summary>

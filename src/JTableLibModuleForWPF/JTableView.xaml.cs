@@ -536,9 +536,9 @@ System.Windows.MessageBoxImage.Asterisk);
 
         void VaildInfoShow()
         {
-            if (de != null)
+            if (OnVaildInfoShowHandler != null)
             {
-                de(this, new VaildInfoEventArgs
+                OnVaildInfoShowHandler(this, new VaildInfoEventArgs
                 {
                     Setting = JTableContext.Instance.Setting,
                     DataState = JTableContext.Instance.DataState

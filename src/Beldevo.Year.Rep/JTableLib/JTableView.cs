@@ -1,14 +1,11 @@
 namespace Beldevo.Year_2020_Rep.JTableLib
 {
-    using Beldevo.Year_2020_Rep.CustomControl;
     using Beldevo.Year_2020_Rep.JTableLib.Common;
-    using Beldevo.Year_2020_Rep.JTableLib.Excel;
     using Beldevo.Year_2020_Rep.JTableLib.jsdr;
     using Beldevo.Year_2020_Rep.JTableLibUnity;
     using Beldevo.Year_2020_Rep.JTableLibUnity.Model;
     using Beldevo.Year_2020_Rep.Model;
     using Beldevo.Year_2020_Rep.Unity;
-    using GalaSoft.MvvmLight.Messaging;
     using GemBox.Spreadsheet;
     using GrapeCity.Windows.SpreadSheet.Data;
     using Microsoft.Win32;
@@ -29,23 +26,13 @@ namespace Beldevo.Year_2020_Rep.JTableLib
     using System.Windows.Markup;
     using System.Windows.Media;
 
-    public partial class JTableView : UserControl, IDisposable, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+    public partial class JTableView : UserControl, IDisposable, INotifyPropertyChanged
     {
         private static JSDR import = null;
         private static JSDR importgx = null;
         private static string backSign = string.Empty;
 
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add
-            {
-                this.dg += value;
-            }
-            remove
-            {
-                this.dg -= value;
-            }
-        }
+        public event PropertyChangedEventHandler PropertyChanged;
 
         private bool ValidateAllFENZero()
         {
@@ -175,7 +162,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                                 }
                             };
                         }
-                        JTableView.FindTreeViewItem(itemContainerGenerator, nodelist, action);
+                        this.FindTreeViewItem(itemContainerGenerator, nodelist, action);
                     }
                 }
             }), new object[0]);
@@ -300,7 +287,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         }
                     };
                 }
-                JTableView.FindTreeViewItem2(itemContainerGenerator, nodelist, action);
+                this.FindTreeViewItem2(itemContainerGenerator, nodelist, action);
             }
         }
 
@@ -503,89 +490,6 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     }
                     this.viewModel.SelectedJTable.ResumeEvent();
                 }
-            }
-        }
-
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0"), DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (!this._contentLoaded)
-            {
-                this._contentLoaded = true;
-                Uri resourceLocator = new Uri("/Beldevo.Year_2020_Rep.JTableLib;component/jtableview.xaml", UriKind.Relative);
-                Application.LoadComponent(this, resourceLocator);
-            }
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0"), EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.root = (JTableView) target;
-                    return;
-
-                case 2:
-                    this.menu = (ListBox) target;
-                    return;
-
-                case 3:
-                    this.jtable2 = (Grid) target;
-                    return;
-
-                case 4:
-                    this.tree2 = (TreeView) target;
-                    this.tree2.Loaded += new RoutedEventHandler(this.tree2_Loaded);
-                    return;
-
-                case 6:
-                    this.gridSplitter = (GridSplitter) target;
-                    this.gridSplitter.MouseDoubleClick += new MouseButtonEventHandler(this.gridSplitter_MouseDoubleClick);
-                    return;
-
-                case 7:
-                    this.tooltipChecked = (CheckBox) target;
-                    return;
-
-                case 8:
-                    this.isOpenContrast = (CheckBox) target;
-                    return;
-
-                case 9:
-                    this.isFinalAccounts = (CheckBox) target;
-                    return;
-
-                case 10:
-                    this.hiddenCmd = (StackPanel) target;
-                    return;
-
-                case 11:
-                    this.dbreasonBtn = (Button) target;
-                    return;
-
-                case 12:
-                    this.jTableOuter = (Grid) target;
-                    return;
-
-                case 13:
-                    this.btnClose = (Button) target;
-                    this.btnClose.Click += new RoutedEventHandler(this.btnClose_Click);
-                    return;
-
-                case 14:
-                    this.popup = (Border) target;
-                    return;
-            }
-            this._contentLoaded = true;
-        }
-
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0"), DebuggerNonUserCode, EditorBrowsable(EditorBrowsableState.Never)]
-        void IStyleConnector.Connect(int connectionId, object target)
-        {
-            if (connectionId == 5)
-            {
-                ((Grid) target).PreviewMouseDown += new MouseButtonEventHandler(this.Grid_PreviewMouseDown);
             }
         }
     }

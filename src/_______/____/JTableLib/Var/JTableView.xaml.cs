@@ -27,9 +27,6 @@ namespace Beldevo.Year_2020_Rep.JTableLib
     /// </summary>
     public partial class JTableView : UserControl
     {
-        public JTableViewViewModel viewModel;
-
-        log4net.ILog log = log4net.LogManager.GetLogger(typeof(JTableView));
         public bool VaildateJTableLogic()
         {
             bool b = true;
