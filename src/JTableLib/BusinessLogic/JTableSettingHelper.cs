@@ -488,7 +488,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     {
                         info.currentColumns = currentColunms.ToArray();
                         info.lastColumns = lastColunms.ToArray();
-                        info = new ModelDBInfo();
+                        info = new ModelDBInfo { currentTable = val.Key2, lastTable = val.Key1 };
                         currentColunms.Clear();
                         lastColunms.Clear();
                         currentColunms.Add(val.Key5);
@@ -540,7 +540,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     {
                         info.currentColumns = currentColunms.ToArray();
                         info.lastColumns = lastColunms.ToArray();
-                        info = new ModelDBInfo();
+                        info = new ModelDBInfo { currentTable = val.Key2, lastTable = val.Key1 };
                         currentColunms.Clear();
                         lastColunms.Clear();
                         currentColunms.Add(val.Key5);
