@@ -1,5 +1,6 @@
 using System;
 using System.Data.Common;
+using System.IO;
 using Beldevo.Year_2020_Rep.Model.Enums;
 using Microsoft.Data.Sqlite;
 
@@ -64,12 +65,25 @@ namespace Beldevo.Year_2020_Rep.DataAccess
         }
 
         /// <summary>
-        /// 打开一个新连接
+        /// 打开一个新连接; 首次打开数据库文件时 (user_version 为 0) 建立基表数据库结构
         /// </summary>
         public DbConnection CreateConnection()
         {
             SqliteConnection connection = new SqliteConnection(_ConnectionString);
             connection.Open();
+            using (SqliteCommand command = connection.CreateCommand())
+            {
+                command.CommandText = "PRAGMA user_version";
+                if (Convert.ToInt64(command.ExecuteScalar()) == 0)
+                {
+                    using (Stream stream = typeof(ConnectionManager).Assembly.GetManifestResourceStream("CreateTables.sql"))
+                    using (StreamReader reader = new StreamReader(stream))
+                    {
+                        command.CommandText = reader.ReadToEnd() + "PRAGMA user_version = 1;";
+                    }
+                    command.ExecuteNonQuery();
+                }
+            }
             return connection;
         }
     }

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using Beldevo.Year_2020_Rep.DataAccess.Code;
+using Beldevo.Year_2020_Rep.DataAccess.Fxbjy;
+using Beldevo.Year_2020_Rep.DataAccess.JTable;
 
 namespace Beldevo.Year_2020_Rep.DataAccess
 {
@@ -22,6 +25,16 @@ namespace Beldevo.Year_2020_Rep.DataAccess
         }
 
         private Dictionary<Type, object> _Implements = new Dictionary<Type, object>();
+
+        /// <summary>
+        /// 默认注册 SQLite 的实现, 宿主程序可以用 Register 替换
+        /// </summary>
+        private DALResolver()
+        {
+            Register<IDALCode>(new DALCode());
+            Register<IDALFxbjy>(new DALFxbjy());
+            Register<IDALJTable>(new DALJTable());
+        }
 
         /// <summary>
         /// 注册数据访问接口的实现
