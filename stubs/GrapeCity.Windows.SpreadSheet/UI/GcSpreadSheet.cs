@@ -249,7 +249,14 @@ namespace GrapeCity.Windows.SpreadSheet.UI
 
         #endregion
 
-        #region Layout (the view is the only visual child)
+        #region Layout (the view is the only visual child and draws the background)
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == BackgroundProperty && view != null)
+                view.InvalidateVisual();
+        }
 
         protected override int VisualChildrenCount
         {
