@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace Beldevo.Year_2020_Rep.FormulaService
 {
@@ -72,7 +73,7 @@ namespace Beldevo.Year_2020_Rep.FormulaService
         /// </summary>
         public bool UseLastYear
         {
-            get { return _Formula != null && _Formula.IndexOf("sn.", StringComparison.OrdinalIgnoreCase) >= 0; }
+            get { return _Formula != null && Regex.IsMatch(_Formula, @"(?<![\w.])sn\.", RegexOptions.IgnoreCase); }
         }
 
         /// <summary>
