@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using GalaSoft.MvvmLight.Command;
+using Beldevo.Year_2020_Rep.JTableLibUnity;
 using Beldevo.Year_2020_Rep.JTableLibUnity.Model;
 using Beldevo.Year_2020_Rep.Model;
 using Beldevo.Year_2020_Rep.Model.Enums;
@@ -279,6 +280,67 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                 }
             }
             return result.ToArray();
+        }
+
+        /// <summary>
+        /// 中小学拆分后，各学段行之和与全校行不相等的列(表名.列名)；都相等时为空
+        /// </summary>
+        public string GetErrorColumnName()
+        {
+            int[] parts;
+            JTableSetting setting = JTableContext.Instance.Setting;
+            if (DataState == null || DataState.ZXXCFMode <= 0 || setting == null || !JTableZXXCFHelper.xxlbdmcf.TryGetValue(setting.XXLBDM, out parts))
+            {
+                return string.Empty;
+            }
+            List<ModelJTableMapping> mappings = JTableContext.Instance.GetAllMapping();
+            DataSet ds = AchieveDataSet();
+            foreach (DataTable table in ds.Tables)
+            {
+                ModelJTableMapping mapping = mappings.Find(itor => string.Compare(itor.Sign, table.TableName, true) == 0);
+                if (mapping == null)
+                {
+                    continue;
+                }
+                foreach (DataRow whole in table.Rows)
+                {
+                    if (whole.Get<short>("zxxcfxxlb") != setting.XXLBDM)
+                    {
+                        continue;
+                    }
+                    List<DataRow> partRows = new List<DataRow>();
+                    foreach (DataRow row in table.Rows)
+                    {
+                        short zxxcfxxlb = row.Get<short>("zxxcfxxlb");
+                        if (zxxcfxxlb > 0 && Array.IndexOf(parts, (int)zxxcfxxlb) >= 0
+                            && row.Get<short>("gjcf") == whole.Get<short>("gjcf") && row.Get<int>("reserved") == whole.Get<int>("reserved"))
+                        {
+                            partRows.Add(row);
+                        }
+                    }
+                    if (partRows.Count == 0)
+                    {
+                        continue;
+                    }
+                    foreach (ModelJTableMappingItem item in mapping.Items)
+                    {
+                        if (!item.IsDataCell || string.IsNullOrEmpty(item.DataColumnName) || !table.Columns.Contains(item.DataColumnName))
+                        {
+                            continue;
+                        }
+                        double sum = 0;
+                        foreach (DataRow row in partRows)
+                        {
+                            sum += row.Get<double>(item.DataColumnName);
+                        }
+                        if (Math.Abs(sum - whole.Get<double>(item.DataColumnName)) > 0.01)
+                        {
+                            return table.TableName + "." + item.DataColumnName;
+                        }
+                    }
+                }
+            }
+            return string.Empty;
         }
 
         #endregion
