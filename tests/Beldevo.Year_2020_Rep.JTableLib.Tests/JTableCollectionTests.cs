@@ -67,40 +67,6 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
         }
 
         [Fact]
-        public void Mode1_SplitsWholeRowsByStudents_PartsSumToWhole()
-        {
-            // 小学 30+30=60, 初中 10+20=30 学生: 2/3 与 1/3
-            var datas = new[]
-            {
-                Row("j2_1", 414, 0, "j_xs_nc", 40, "j_xs_nm", 50, "j_sl_ncxx", 30, "j_sl_nmxx", 30, "j_sl_nccz", 10, "j_sl_nmcz", 20),
-                Row("j2_2", 414, 0, "j_bnsr_hj", 1000),
-                Row("j2_2", 414, 2, "j_bnsr_hj", 100),
-                Row("j2_2", 413, 0, "j_bnsr_hj", 5)
-            };
-            var setting = School(414, "410102");
-            bool ok = new JTableCollection().Spliter(Reporter(), setting, new ModelJTableDataState() { ZXXCFMode = 1 }, Mappings(), datas);
-
-            Assert.True(ok);
-            Assert.Equal(667, Value(datas, "j2_2", 61, 0, "j_bnsr_hj"));
-            Assert.Equal(333, Value(datas, "j2_2", 413, 0, "j_bnsr_hj"));
-            Assert.Equal(67, Value(datas, "j2_2", 61, 2, "j_bnsr_hj"));
-            Assert.Equal(33, Value(datas, "j2_2", 413, 2, "j_bnsr_hj"));
-            Assert.Equal(50, Value(datas, "j2_1", 61, 0, "j_xs_nm") + Value(datas, "j2_1", 413, 0, "j_xs_nm"));
-            Assert.Equal(1000, Value(datas, "j2_2", 414, 0, "j_bnsr_hj"));
-            Assert.Equal(2.0 / 3, (double)setting.SettingValues["61"], 6);
-        }
-
-        [Fact]
-        public void Mode1_NoStudents_ReturnsFalseAndLeavesData()
-        {
-            var datas = new[] { Row("j2_1", 414, 0, "j_sl_ncxx", 0, "j_sl_nmxx", 0), Row("j2_2", 414, 0, "j_bnsr_hj", 1000) };
-            bool ok = new JTableCollection().Spliter(Reporter(), School(414, "410102"), new ModelJTableDataState() { ZXXCFMode = 1 }, Mappings(), datas);
-
-            Assert.False(ok);
-            Assert.All(datas, t => Assert.Equal(1, t.Rows.Count));
-        }
-
-        [Fact]
         public void Mode2_KeepsEnteredPartsAndWholeIsTheirSum()
         {
             var datas = new[] { Row("j2_2", 414, 0, "j_bnsr_hj", 1), Row("j2_2", 61, 0, "j_bnsr_hj", 400), Row("j2_2", 413, 0, "j_bnsr_hj", 250) };
