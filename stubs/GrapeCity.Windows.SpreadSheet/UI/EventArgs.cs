@@ -18,6 +18,21 @@ namespace GrapeCity.Windows.SpreadSheet.UI
         public int Column { get; private set; }
     }
 
+    /// <summary>A cell (Row, Column) of the sheet area was clicked (CellClick) or double-clicked (CellDoubleClick).</summary>
+    public class CellClickEventArgs : EventArgs
+    {
+        internal CellClickEventArgs(SheetArea sheetArea, int row, int column)
+        {
+            SheetArea = sheetArea;
+            Row = row;
+            Column = column;
+        }
+
+        public SheetArea SheetArea { get; private set; }
+        public int Row { get; private set; }
+        public int Column { get; private set; }
+    }
+
     /// <summary>The viewport's top row (or left column) changed from OldIndex to NewIndex.</summary>
     public class ViewportEventArgs : EventArgs
     {

@@ -162,6 +162,9 @@ namespace GrapeCity.Windows.SpreadSheet.UI
 
         /// <summary>The active cell of the active sheet moved (by a key, or by SetActiveCell).</summary>
         public event EventHandler<EnterCellEventArgs> EnterCell;
+        /// <summary>A cell was clicked with the left mouse button (after it became the active cell).</summary>
+        public event EventHandler<CellClickEventArgs> CellClick;
+        public event EventHandler<CellClickEventArgs> CellDoubleClick;
         public event EventHandler<ViewportEventArgs> TopRowChanged;
         public event EventHandler<ViewportEventArgs> LeftColumnChanged;
 
@@ -185,6 +188,11 @@ namespace GrapeCity.Windows.SpreadSheet.UI
         {
             if (sheet == ActiveSheet)
                 Raise(EnterCell, new EnterCellEventArgs(sheet.ActiveRowIndex, sheet.ActiveColumnIndex));
+        }
+
+        internal void OnCellClick(CellClickEventArgs e, int clickCount)
+        {
+            Raise(clickCount > 1 ? CellDoubleClick : CellClick, e);
         }
 
         internal void OnTopRowChanged(ViewportEventArgs e)

@@ -201,10 +201,36 @@ namespace GrapeCity.Windows.SpreadSheet.UI
             e.Handled = true;
         }
 
+        /// <summary>A click on a cell makes it the active cell and raises the owner's CellClick (CellDoubleClick on a second click).</summary>
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
             Focus();
+            Worksheet sheet = owner.ActiveSheet;
+            Point point = e.GetPosition(this);
+            int row = HitIndex(point.Y, sheet.FrozenRowCount, topRow, sheet.RowCount, i => sheet.Rows[i].ActualHeight);
+            int column = HitIndex(point.X, sheet.FrozenColumnCount, leftColumn, sheet.ColumnCount, i => sheet.Columns[i].ActualWidth);
+            if (row < 0 || column < 0)
+                return;
+            StopCellEditing(false);
+            sheet.SetActiveCell(row, column);
+            owner.OnCellClick(new CellClickEventArgs(SheetArea.Cells, row, column), e.ClickCount);
+        }
+
+        /// <summary>The line at <paramref name="offset"/>: the frozen lines first, then those from <paramref name="first"/>; -1 past the last.</summary>
+        private static int HitIndex(double offset, int frozen, int first, int count, Func<int, double> size)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                if (i == frozen && i < first)
+                    i = first;   // the lines scrolled out of view
+                if (i >= count)
+                    break;
+                offset -= size(i);
+                if (offset < 0)
+                    return i;
+            }
+            return -1;
         }
 
         /// <summary>

@@ -461,11 +461,11 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
 
             if (Setting.ReadOnly)
             {
-                foreach (ModelMappingCell<GrapeCity.Windows.SpreadSheet.Data.Cell> item in this.DataColumnNameToCellDic.Values)
+                foreach (ModelMappingCell<GrapeCity.Windows.SpreadSheet.Data.Cell> it in this.DataColumnNameToCellDic.Values)
                 {
-                    if (item.TResult != null && string.IsNullOrEmpty(item.TResult.Formula) == false)
+                    if (it.TResult != null && string.IsNullOrEmpty(it.TResult.Formula) == false)
                     {
-                        item.TResult.Formula = string.Empty;
+                        it.TResult.Formula = string.Empty;
                     }
                 }
             }
