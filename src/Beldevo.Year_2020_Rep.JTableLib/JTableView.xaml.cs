@@ -11,13 +11,10 @@ using Beldevo.Year_2020_Rep.JTableLibCollection;
 using Beldevo.Year_2020_Rep.JTableLibUnity;
 using Beldevo.Year_2020_Rep.JTableLibUnity.Model;
 using Beldevo.Year_2020_Rep.Model;
-using Beldevo.Year_2020_Rep.Model.Model;
-using Beldevo.Year_2020_Rep.Model.Model.Reporter;
 using Beldevo.Year_2020_Rep.Unity;
 using RulesEngine;
 using Beldevo.Year_2020_Rep.Configuration;
 using System.Windows.Markup;
-using Beldevo.Year_2020_Rep.Service;
 using GrapeCity.Windows.SpreadSheet.Data;
 
 namespace Beldevo.Year_2020_Rep.JTableLib

@@ -8,10 +8,8 @@ using Beldevo.Year_2020_Rep.JTableLib.Common;
 using log4net;
 using Beldevo.Year_2020_Rep.JTableLibUnity;
 using Beldevo.Year_2020_Rep.JTableLibUnity.Model;
-using Beldevo.Year_2020_Rep.JTableLibUnity.Events;
 using Beldevo.Year_2020_Rep.Unity;
 using Beldevo.Year_2020_Rep.JTableLibCollection;
-using Beldevo.Year_2020_Rep.JTableLibUnity.Depend;
 using Beldevo.Year_2020_Rep.Model;
 
 namespace Beldevo.Year_2020_Rep.JTableLib

@@ -1,12 +1,9 @@
-using Beldevo.Year_2020_Rep.JTableLib.CellDialogs;
 using Beldevo.Year_2020_Rep.JTableLib.Common;
-using Beldevo.Year_2020_Rep.JTableLib.PreviewShow;
 using Beldevo.Year_2020_Rep.JTableLibUnity;
 using Beldevo.Year_2020_Rep.JTableLibUnity.Model;
 using Beldevo.Year_2020_Rep.Model;
 using Beldevo.Year_2020_Rep.Unity;
 using GrapeCity.Windows.SpreadSheet.Data;
-using GrapeCity.Windows.SpreadSheet.Editing;
 using log4net;
 using System;
 using System.Collections.Generic;
@@ -18,7 +15,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using GemBox.Spreadsheet;
-using Beldevo.Year_2020_Rep.Configuration.PathConfig;
 using Beldevo.Year_2020_Rep.Configuration;
 
 namespace Beldevo.Year_2020_Rep.JTableLib

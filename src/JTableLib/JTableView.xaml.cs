@@ -11,30 +11,18 @@ using System.Windows.Media.TextFormatting;
 
 using GemBox.Spreadsheet;
 using GrapeCity.Windows.SpreadSheet.Data;
-using GrapeCity.Windows.SpreadSheet.Drawing;
-using GrapeCity.Windows.SpreadSheet.Editing;
 using GrapeCity.Windows.SpreadSheet.UI;
-using GrapeCity.Windows.SpreadSheet.UI.Structure;
-using GrapeCity.Windows.SpreadSheet.UI.Print;
 
 using Beldevo.Year_2020_Rep.Unity;
 using Beldevo.Year_2020_Rep.DataTransService;
 using Beldevo.Year_2020_Rep.JTableLib.Common;
-using Beldevo.Year_2020_Rep.JTableLib.DATA.DATAReporter;
-using Beldevo.Year_2020_Rep.JTableLib.DATA.DATASource;
-using Beldevo.Year_2020_Rep.JTableLib.DataTransformationHelper;
-using Beldevo.Year_2020_Rep.JTableLib.Unity;
 using Beldevo.Year_2020_Rep.JTableLibUnity.Model;
 using Beldevo.Year_2020_Rep.Model;
 using Beldevo.Year_2020_Rep.Model.Enums;
 using Beldevo.Year_2020_Rep.DataAccess;
-using GrapeCity.Windows.SpreadSheet.SaveLoad.JSON;
 using Beldevo.Year_2020_Rep.FormulaService;
-using Beldevo.Year_2020_Rep.JTableLib.OWC;
-using Beldevo.Year_2020_Rep.JTableLib.ViewModel;
 using GalaSoft.MvvmLight.Command;
 using GrapeCity.Windows.SpreadSheet;
-using GalaSoft.MvvmLight.Messaging;
 using Beldevo.Year_2020_Rep.JTableLibUnity;
 using Beldevo.Year_2020_Rep.JTableLibCollection;
 

@@ -11,12 +11,9 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Beldevo.Year_2020_Rep.Configuration;
 using Beldevo.Year_2020_Rep.DataAccess.SqlHelper;
-using Beldevo.Year_2020_Rep.Formula.ExpressParse;
-using Beldevo.Year_2020_Rep.Formula.Service;
 using Beldevo.Year_2020_Rep.Formula.ValidTipService;
 using Beldevo.Year_2020_Rep.FormulaService;
 using Beldevo.Year_2020_Rep.JTableLib.Common;
-using Beldevo.Year_2020_Rep.JTableLib.JTableUI.WpfEnums;
 using Beldevo.Year_2020_Rep.JTableLibCollection;
 using Beldevo.Year_2020_Rep.JTableLibUnity;
 using Beldevo.Year_2020_Rep.JTableLibUnity.Model;
@@ -24,11 +21,8 @@ using Beldevo.Year_2020_Rep.Model;
 
 using Beldevo.Year_2020_Rep.Model.Enums;
 using Beldevo.Year_2020_Rep.Unity;
-using Beldevo.Year_2020_Rep.JTableLib.JTableUI.UIService;
 
 
-using Beldevo.Year_2020_Rep.CustomControl;
-using Beldevo.Year_2020_Rep.JTableLibUnity.Model.JSON;
 using Beldevo.Year_2020_Rep.DataTransService;
 
 namespace Beldevo.Year_2020_Rep.JTableLib

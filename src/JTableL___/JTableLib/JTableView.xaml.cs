@@ -1,7 +1,6 @@
 using Beldevo.Year_2020_Rep.Configuration;
 using Beldevo.Year_2020_Rep.DataAccess;
 using Beldevo.Year_2020_Rep.JTableLib.Common;
-using Beldevo.Year_2020_Rep.JTableLibCollection.Model;
 using Beldevo.Year_2020_Rep.JTableLibUnity.Model;
 using Beldevo.Year_2020_Rep.Model;
 using GemBox.Spreadsheet;

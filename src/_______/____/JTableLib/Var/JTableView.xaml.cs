@@ -8,17 +8,10 @@ using System.Windows.Documents;
 using Beldevo.Year_2020_Rep.Unity;
 using Beldevo.Year_2020_Rep.JTableLibUnity;
 using Beldevo.Year_2020_Rep.JTableLib.Common;
-using Beldevo.Year_2020_Rep.CustomControl;
-using Beldevo.Year_2020_Rep.DataTransServiceCollection;
-using Beldevo.Year_2020_Rep.DataTransServiceCollection.DataTransService;
-using System.Data.SqlClient;
 using Beldevo.Year_2020_Rep.JTableLibUnity.Model;
 using System.Windows.Markup;
 using Beldevo.Year_2020_Rep.DataAccess;
-using Beldevo.Year_2020_Rep.Unity.SqlLogger;
 using RulesEngine;
-using Beldevo.Year_2020_Rep.FormulaService.Model;
-using Beldevo.Year_2020_Rep.Unity.Search;
 
 namespace Beldevo.Year_2020_Rep.JTableLib
 {
