@@ -35,31 +35,16 @@ namespace Beldevo.Year_2020_Rep.Unity
     /// <summary>
     /// 3 个值的通用键值组
     /// </summary>
-    public class GenericKV<T1,T2,T3>
+    public class GenericKV<T1,T2,T3> : GenericKV<T1,T2>
     {
         public GenericKV()
         {
         }
 
         public GenericKV(T1 key1, T2 key2, T3 key3)
+            : base(key1, key2)
         {
-            _Key1 = key1;
-            _Key2 = key2;
             _Key3 = key3;
-        }
-
-        private T1 _Key1;
-        public T1 Key1
-        {
-            get { return _Key1; }
-            set { _Key1 = value; }
-        }
-
-        private T2 _Key2;
-        public T2 Key2
-        {
-            get { return _Key2; }
-            set { _Key2 = value; }
         }
 
         private T3 _Key3;
@@ -74,46 +59,23 @@ namespace Beldevo.Year_2020_Rep.Unity
         /// </summary>
         public T1 name
         {
-            get { return _Key1; }
+            get { return Key1; }
         }
     }
 
     /// <summary>
     /// 4 个值的通用键值组
     /// </summary>
-    public class GenericKV<T1,T2,T3,T4>
+    public class GenericKV<T1,T2,T3,T4> : GenericKV<T1,T2,T3>
     {
         public GenericKV()
         {
         }
 
         public GenericKV(T1 key1, T2 key2, T3 key3, T4 key4)
+            : base(key1, key2, key3)
         {
-            _Key1 = key1;
-            _Key2 = key2;
-            _Key3 = key3;
             _Key4 = key4;
-        }
-
-        private T1 _Key1;
-        public T1 Key1
-        {
-            get { return _Key1; }
-            set { _Key1 = value; }
-        }
-
-        private T2 _Key2;
-        public T2 Key2
-        {
-            get { return _Key2; }
-            set { _Key2 = value; }
-        }
-
-        private T3 _Key3;
-        public T3 Key3
-        {
-            get { return _Key3; }
-            set { _Key3 = value; }
         }
 
         private T4 _Key4;
@@ -127,47 +89,16 @@ namespace Beldevo.Year_2020_Rep.Unity
     /// <summary>
     /// 5 个值的通用键值组
     /// </summary>
-    public class GenericKV<T1,T2,T3,T4,T5>
+    public class GenericKV<T1,T2,T3,T4,T5> : GenericKV<T1,T2,T3,T4>
     {
         public GenericKV()
         {
         }
 
         public GenericKV(T1 key1, T2 key2, T3 key3, T4 key4, T5 key5)
+            : base(key1, key2, key3, key4)
         {
-            _Key1 = key1;
-            _Key2 = key2;
-            _Key3 = key3;
-            _Key4 = key4;
             _Key5 = key5;
-        }
-
-        private T1 _Key1;
-        public T1 Key1
-        {
-            get { return _Key1; }
-            set { _Key1 = value; }
-        }
-
-        private T2 _Key2;
-        public T2 Key2
-        {
-            get { return _Key2; }
-            set { _Key2 = value; }
-        }
-
-        private T3 _Key3;
-        public T3 Key3
-        {
-            get { return _Key3; }
-            set { _Key3 = value; }
-        }
-
-        private T4 _Key4;
-        public T4 Key4
-        {
-            get { return _Key4; }
-            set { _Key4 = value; }
         }
 
         private T5 _Key5;
@@ -181,58 +112,19 @@ namespace Beldevo.Year_2020_Rep.Unity
     /// <summary>
     /// 9 个值的通用键值组
     /// </summary>
-    public class GenericKV<T1,T2,T3,T4,T5,T6,T7,T8,T9>
+    public class GenericKV<T1,T2,T3,T4,T5,T6,T7,T8,T9> : GenericKV<T1,T2,T3,T4,T5>
     {
         public GenericKV()
         {
         }
 
         public GenericKV(T1 key1, T2 key2, T3 key3, T4 key4, T5 key5, T6 key6, T7 key7, T8 key8, T9 key9)
+            : base(key1, key2, key3, key4, key5)
         {
-            _Key1 = key1;
-            _Key2 = key2;
-            _Key3 = key3;
-            _Key4 = key4;
-            _Key5 = key5;
             _Key6 = key6;
             _Key7 = key7;
             _Key8 = key8;
             _Key9 = key9;
-        }
-
-        private T1 _Key1;
-        public T1 Key1
-        {
-            get { return _Key1; }
-            set { _Key1 = value; }
-        }
-
-        private T2 _Key2;
-        public T2 Key2
-        {
-            get { return _Key2; }
-            set { _Key2 = value; }
-        }
-
-        private T3 _Key3;
-        public T3 Key3
-        {
-            get { return _Key3; }
-            set { _Key3 = value; }
-        }
-
-        private T4 _Key4;
-        public T4 Key4
-        {
-            get { return _Key4; }
-            set { _Key4 = value; }
-        }
-
-        private T5 _Key5;
-        public T5 Key5
-        {
-            get { return _Key5; }
-            set { _Key5 = value; }
         }
 
         private T6 _Key6;
@@ -267,87 +159,16 @@ namespace Beldevo.Year_2020_Rep.Unity
     /// <summary>
     /// 10 个值的通用键值组
     /// </summary>
-    public class GenericKV<T1,T2,T3,T4,T5,T6,T7,T8,T9,T10>
+    public class GenericKV<T1,T2,T3,T4,T5,T6,T7,T8,T9,T10> : GenericKV<T1,T2,T3,T4,T5,T6,T7,T8,T9>
     {
         public GenericKV()
         {
         }
 
         public GenericKV(T1 key1, T2 key2, T3 key3, T4 key4, T5 key5, T6 key6, T7 key7, T8 key8, T9 key9, T10 key10)
+            : base(key1, key2, key3, key4, key5, key6, key7, key8, key9)
         {
-            _Key1 = key1;
-            _Key2 = key2;
-            _Key3 = key3;
-            _Key4 = key4;
-            _Key5 = key5;
-            _Key6 = key6;
-            _Key7 = key7;
-            _Key8 = key8;
-            _Key9 = key9;
             _Key10 = key10;
-        }
-
-        private T1 _Key1;
-        public T1 Key1
-        {
-            get { return _Key1; }
-            set { _Key1 = value; }
-        }
-
-        private T2 _Key2;
-        public T2 Key2
-        {
-            get { return _Key2; }
-            set { _Key2 = value; }
-        }
-
-        private T3 _Key3;
-        public T3 Key3
-        {
-            get { return _Key3; }
-            set { _Key3 = value; }
-        }
-
-        private T4 _Key4;
-        public T4 Key4
-        {
-            get { return _Key4; }
-            set { _Key4 = value; }
-        }
-
-        private T5 _Key5;
-        public T5 Key5
-        {
-            get { return _Key5; }
-            set { _Key5 = value; }
-        }
-
-        private T6 _Key6;
-        public T6 Key6
-        {
-            get { return _Key6; }
-            set { _Key6 = value; }
-        }
-
-        private T7 _Key7;
-        public T7 Key7
-        {
-            get { return _Key7; }
-            set { _Key7 = value; }
-        }
-
-        private T8 _Key8;
-        public T8 Key8
-        {
-            get { return _Key8; }
-            set { _Key8 = value; }
-        }
-
-        private T9 _Key9;
-        public T9 Key9
-        {
-            get { return _Key9; }
-            set { _Key9 = value; }
         }
 
         private T10 _Key10;
