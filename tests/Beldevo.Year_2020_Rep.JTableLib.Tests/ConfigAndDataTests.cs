@@ -22,28 +22,11 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
     /// 报表配置 (job 8)、DataState (job 5)、SQLite 数据层 (job 10), 每个测试一个临时数据库文件
     /// </summary>
     [Collection("Singletons")]
-    public class ConfigAndDataTests : IDisposable
+    public class ConfigAndDataTests : TempDatabaseTest
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-
         public ConfigAndDataTests()
         {
-            Directory.CreateDirectory(folder);
-            UserContext.Instance.CurrentYear = 2020;
-            UserContext.Instance.DataBaseOption = DataBaseOptions.SQLiteDB;
-            UserContext.Instance.Account = new ModelAccount() { DWDM = "D1" };
             UseDatabase("D1_2020.db3");
-        }
-
-        private void UseDatabase(string name)
-        {
-            ConnectionManager.Instance.SetConnectionString(string.Format("Data Source={0};New=True;Pooling=true;FailIfMissing=false", Path.Combine(folder, name)));
-        }
-
-        public void Dispose()
-        {
-            SqliteConnection.ClearAllPools();
-            Directory.Delete(folder, true);
         }
 
         [Fact]

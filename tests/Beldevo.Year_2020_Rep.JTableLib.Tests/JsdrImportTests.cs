@@ -20,23 +20,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
     /// 决算规则表预处理 (job 2) 与批量导入 (job 3): 规则表与决算表都由测试写入临时目录
     /// </summary>
     [Collection("Singletons")]
-    public class JsdrImportTests : IDisposable
+    public class JsdrImportTests : TempDatabaseTest
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-
-        public JsdrImportTests()
-        {
-            Directory.CreateDirectory(folder);
-            UserContext.Instance.CurrentYear = 2020;
-            UserContext.Instance.DataBaseOption = DataBaseOptions.SQLiteDB;
-            UserContext.Instance.Account = new ModelAccount() { DWDM = "D1" };
-        }
-
-        public void Dispose()
-        {
-            SqliteConnection.ClearAllPools();
-            Directory.Delete(folder, true);
-        }
 
         private static void SetRow(ISheet sheet, int row, int column, params object[] values)
         {
@@ -112,7 +97,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
         [Fact]
         public void BatchImport_InsertsUnitAndUpdatesRuleValues()
         {
-            ConnectionManager.Instance.SetConnectionString(string.Format("Data Source={0};New=True;Pooling=true;FailIfMissing=false", Path.Combine(folder, "D1_2020.db3")));
+            UseDatabase("D1_2020.db3");
             string formal = SourceRules(
                 new[] { "j1_2", "一般公共预算教育经费", "sheetZ01_合计,(1+2)", "4,2", "j_bnsr_ybggysjbjszjf" },
                 new[] { "j1_2", "非同级财政补助收入", "sheetZ01_合计,3", "6,2", "j_bnsr_fczzxz" },

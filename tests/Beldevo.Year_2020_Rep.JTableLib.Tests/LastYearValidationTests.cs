@@ -24,24 +24,20 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
     /// 保存前校验 (validate.xml)、上年数据 (setting_jbdbyy.xml)、上年数据包、与上年对比
     /// </summary>
     [Collection("Singletons")]
-    public class LastYearValidationTests : IDisposable
+    public class LastYearValidationTests : TempDatabaseTest
     {
-        private readonly string _Dir = Path.Combine(Path.GetTempPath(), "w5-" + Guid.NewGuid().ToString("N"));
         private readonly JTableSetting _Setting = new JTableSetting { DWDM = "4401030001", LSGXDM = 11, XXLBDM = 211 };
 
         public LastYearValidationTests()
         {
-            Directory.CreateDirectory(_Dir);
-            UserContext.Instance.CurrentYear = 2020;
             ConnectionManager.Instance.DataBaseOption = DataBaseOptions.SQLiteDB;
-            ConnectionManager.Instance.SetConnectionString(string.Format("Data Source={0};New=True;Pooling=true;FailIfMissing=false", Path.Combine(_Dir, "unit.db3")));
+            UseDatabase("unit.db3");
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             UserContext.Instance.ComparSetting = null;
-            SqliteConnection.ClearAllPools();
-            Directory.Delete(_Dir, true);
+            base.Dispose();
         }
 
         /// <summary>单位的一行: 键列 + 数据列 (列名=值)</summary>
@@ -69,7 +65,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
 
         private string Package(DataTable table, string year = "2019", string dqdm = "440103")
         {
-            string zipPath = Path.Combine(_Dir, "last.zip");
+            string zipPath = Path.Combine(folder, "last.zip");
             using (ZipArchive zip = ZipFile.Open(zipPath, ZipArchiveMode.Create))
             {
                 using (var stream = zip.CreateEntry("info.xml").Open())
@@ -131,7 +127,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
         [Fact]
         public void Validate_WithLastYearData_ComparesOpeningWithLastYearClosing()
         {
-            string lastDb = Path.Combine(_Dir, "datalastyear.db3");
+            string lastDb = Path.Combine(folder, "datalastyear.db3");
             new JTableExport(true, false, null).ImportData(Package(Table("j2_1", "j_sl_nmxss", 100, "j_sl_nmzzjzg", 10)), true, 0, lastDb);
             var cmp = new ModelComparedSetting { LastDataBase = lastDb };
             var last = setting_jbdbyy.Instance.GetLastSql("j2_1", _Setting.DWDM, 211, cmp);
@@ -144,7 +140,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
             Assert.True(Validate(ds, last, _Setting));
 
             // 上年账套中还没有数据时返回空表 (JTableView 据此导入上年数据包)
-            var empty = setting_jbdbyy.Instance.GetLastSql("j2_1", _Setting.DWDM, 211, new ModelComparedSetting { LastDataBase = Path.Combine(_Dir, "none.db3") });
+            var empty = setting_jbdbyy.Instance.GetLastSql("j2_1", _Setting.DWDM, 211, new ModelComparedSetting { LastDataBase = Path.Combine(folder, "none.db3") });
             Assert.Empty(empty.Tables[0].Rows);
         }
 
@@ -157,7 +153,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
             Assert.Equal(_Setting.DWDM, infos[0].XXDM);
             Assert.Empty(ZipFileModel.VerifySBZip(new[] { zip }, "45"));
 
-            string db = Path.Combine(_Dir, "datalastyear.db3");
+            string db = Path.Combine(folder, "datalastyear.db3");
             var export = new JTableExport(true, false, null);
             Assert.True(export.DeleteFolder());
             Assert.True(export.ImportData(infos[0].ZipPath, true, 0, db));
@@ -171,7 +167,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
         [Fact]
         public void Comparer_FillsLastYearValues_AndGivesPercentText()
         {
-            string db = Path.Combine(_Dir, "datalastyear.db3");
+            string db = Path.Combine(folder, "datalastyear.db3");
             new JTableExport(true, false, null).ImportData(Package(Table("j1_1", "j_sl_jgs", 4)), true, 0, db);
             UserContext.Instance.ComparSetting = new ModelComparedSetting { LastDataBase = db };
             var comparer = new JTableLastYearComparer();
