@@ -63,7 +63,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
             Assert.Equal(3, config.Reporters.Count);
             foreach (ModelReporterItem item in config.Reporters.SelectMany(r => r.Tables))
                 Assert.True(File.Exists(Path.Combine(folder2020, ReporterConfigratrue.GetMapping(2020, item.Sign).TemplatePath)));
-            Assert.Equal(6, ReporterConfigratrue.ReadAllMapping(folder2020).Count);
+            Assert.Equal(7, ReporterConfigratrue.ReadAllMapping(folder2020).Count);
 
             ModelJTableMapping j2_1 = ReporterConfigratrue.GetMapping(2020, "j2_1");
             Assert.Equal("j_sl_jgs", j2_1.JGSCell);

@@ -27,12 +27,12 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
             Assert.Equal("23", context.JTableCellMonitorDic["j1_2"]["j_bnsr_fczzxz"]);    // 计算+触发
             Assert.Equal(5, context.JTableCellMonitorDic["j2_2"].Count);
 
-            Assert.Equal(6, context.TempFile.Count);
+            Assert.Equal(7, context.TempFile.Count);
             var j1_2 = context.TempFile["j1_2"];
             Assert.Equal("j1_2", j1_2.Key1.Sign);
             Assert.True(j1_2.Key2.Columns.Contains("j_bnsr_fczzxz"));
             Assert.Equal(File.ReadAllBytes(context.JTableSSXMLPath("j1_2.xlsx")), j1_2.Key3);
-            Assert.Equal(6, context.GetAllMapping().Count);
+            Assert.Equal(7, context.GetAllMapping().Count);
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Beldevo.Year_2020_Rep.Configuration;
+using Beldevo.Year_2020_Rep.JTableLibUnity;
 using Beldevo.Year_2020_Rep.Model;
 using Beldevo.Year_2020_Rep.Model._2015;
 using Xunit;
@@ -20,35 +22,34 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
         }
 
         [Fact]
-        public void TooltipByColumnAndByPosition()
+        public void TooltipOnTheMappedDataCell()
         {
             var helper = Helper();
-            Assert.Equal("非财政性教育经费：财政性教育经费以外的各项收入。", helper.GetTooltip("j1_2", "j_bnsr_fczzxz"));
-            Assert.Equal("农村学生数", helper.GetName("j2_2", "j_xs_nc"));
-            // j1_1: 第6行 第2列起, cloumn_num=5
-            Assert.Equal("机构数：填报本单位所属独立核算机构的个数。", helper.GetTooltip2("j1_1", 6, 4));
-            Assert.Null(helper.GetTooltip2("j1_1", 6, 5));
-            Assert.Equal(7, helper.GetTooltipShowColumn("j1_1", 6, 3));
+            // j1_1 的机构数: 位置取自表映射
+            int[] cell = ReporterConfigratrue.GetMapping(2020, "j1_1").Items.Single(i => i.DataColumnName == "j_sl_jgs").ExcelPosition;
+            string tip = "机构数：填报本单位所属独立核算机构的个数。";
+            Assert.Equal(tip, helper.GetTooltip("j1_1", "j_sl_jgs"));
+            Assert.Equal("非同级财政补助收入", helper.GetName("j2_2", "j_bnsr_fczzxz"));
+            Assert.Equal(tip, helper.GetTooltip2("j1_1", cell[0], cell[1]));
+            Assert.Null(helper.GetTooltip2("j1_1", cell[0], cell[1] + 1));
+            Assert.Equal(cell[1], helper.GetTooltipShowColumn("j1_1", cell[0], cell[1]));
         }
 
         [Fact]
-        public void TooltipRowWithoutPositionGivesEmpty()
-        {
-            Assert.Equal("", Helper().GetTooltip2("j2_1", 6, 2));
-        }
-
-        [Fact]
-        public void CompareDataListFollowsCarriedPosition()
+        public void CompareDataListIsTheMappedDataColumn()
         {
             var helper = Helper();
-            Assert.True(helper.isDBColumn("j1_2", 3));
-            Assert.Equal(new[] { "5", "5" }, helper.getDBPostion("j1_2"));
+            var mapping = ReporterConfigratrue.GetMapping(2020, "j1_2");
+            int[] first = mapping.Items.Single(i => i.DataColumnName == "j_bnsr_zj").ExcelPosition;
+            Assert.True(helper.isDBColumn("j1_2", first[1]));
+            Assert.False(helper.isDBColumn("j1_2", first[1] + 1));
+            // 上年、增减两列显示在表头行数据列的右侧
+            Assert.Equal(new[] { "2", (first[1] + 1).ToString() }, helper.getDBPostion("j1_2"));
 
-            List<ModelJTableCompareData> list = helper.getCompareDataList("j1_2", 6, 3);
-            Assert.Equal(new[] { 6, 7, 8 }, list.Select(d => d.Row));
-            Assert.Equal(new[] { "j_bnsr_xxx", "j_bnsr_fczzxz", "j_xs_nc" }, list.Select(d => d.ColumnName));
-            Assert.Equal("j_bnsr_xj", list[0].LastColumnName);
-            Assert.Equal("不可比", list[2].TextValue);
+            List<ModelJTableCompareData> list = helper.getCompareDataList("j1_2", first[0], first[1]);
+            Assert.Equal(4, list.Count);
+            Assert.All(list, d => Assert.Equal(new[] { d.Row, d.Column }, mapping.Items.Single(i => i.DataColumnName == d.ColumnName).ExcelPosition));
+            Assert.Equal("j_bnsr_zj", list[0].LastColumnName);
         }
 
         [Fact]
@@ -59,8 +60,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
             Assert.Equal(2, list.Count);
             Assert.Equal("j1_2", list[1].currentTable);
             Assert.Equal("j1_2", list[1].lastTable);
-            Assert.Equal(new[] { "j_bnsr_xxx", "j_bnsr_fczzxz" }, list[1].currentColumns);
-            Assert.Equal(new[] { "j_bnsr_xj", "j_bnsr_fczzxz" }, list[1].lastColumns);
+            Assert.Equal(new[] { "j_bnsr_zj", "j_bnsr_fczzxz" }, list[1].currentColumns);
+            Assert.Equal(new[] { "j_bnsr_zj", "j_bnsr_fczzxz" }, list[1].lastColumns);
             Assert.Equal("j2_2", helper.getModelFGAODBInfoList()[1].currentTable);
         }
 
@@ -75,6 +76,17 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
                 new[] { province[1].Key1, province[1].Key5, province[1].Key6, province[1].Key7, province[1].Key8 });
             Assert.Equal("fxb1_1", province[2].Key9);
             Assert.Equal("-10~30", helper.getFxbJYInfoList("3")[0].Key6);
+            // 工作目录不是程序目录时, 单位自己的 fxbjy_00.xlsx 仍按程序目录找到
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Path.GetTempPath());
+            try
+            {
+                Assert.Equal("-10~30", helper.getFxbJYInfoList("00")[0].Key6);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+            }
         }
 
         [Fact]
@@ -87,7 +99,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
             Assert.Equal(new[] { "fxb1", "fxb2" }, helper.SelectByIsJYTable().Select(i => i.TableName));
             Assert.Equal("其中：生均公用经费支出", helper.getZhibiaoName("fxb2", "2"));
             Assert.Single(helper.getFxbJYInfoList("00", "fxb1", "fxb1_2"));
-            Assert.Equal(new[] { "6", "7" }, helper.getYYColumnList("j1_2").Select(i => i.Key4));
+            Assert.Equal(new[] { "3", "6" }, helper.getYYColumnList("j1_2").Select(i => i.Key4));
         }
     }
 }

@@ -566,7 +566,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
 
             var basicPath = $"FileData/{CurrentYear}/fxbjy/fxbjy_{dqdm}.xlsx";
             bool exportFlag = false;
-            if (!File.Exists(basicPath))
+            if (!File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, basicPath)))
             {
                 exportFlag = true;
                 var fileName = string.Empty;
