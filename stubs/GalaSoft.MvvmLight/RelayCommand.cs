@@ -1,5 +1,5 @@
 // Stand-in for GalaSoft.MvvmLight.Command.RelayCommand<T> from the MvvmLight library
-// (only the members src/ calls: the two constructors and the ICommand members).
+// (only what src/ calls: the RelayCommand<T>(execute) constructor and the ICommand members).
 using System;
 using System.Windows.Input;
 
@@ -8,20 +8,13 @@ namespace GalaSoft.MvvmLight.Command
     public class RelayCommand<T> : ICommand
     {
         private readonly Action<T> _execute;
-        private readonly Func<T, bool> _canExecute;
 
-        public RelayCommand(Action<T> execute) : this(execute, null)
-        {
-        }
-
-        public RelayCommand(Action<T> execute, Func<T, bool> canExecute)
+        public RelayCommand(Action<T> execute)
         {
             _execute = execute ?? throw new ArgumentNullException(nameof(execute));
-            _canExecute = canExecute;
         }
 
-        // src/ never calls RaiseCanExecuteChanged, so nothing raises this event (the real WPF build hooks
-        // CommandManager.RequerySuggested, which plain net10.0 does not have).
+        // Nothing raises this event: src/ never calls RaiseCanExecuteChanged.
         public event EventHandler CanExecuteChanged
         {
             add { }
@@ -30,15 +23,12 @@ namespace GalaSoft.MvvmLight.Command
 
         public bool CanExecute(object parameter)
         {
-            return _canExecute == null || _canExecute(Convert(parameter));
+            return true;
         }
 
         public void Execute(object parameter)
         {
-            if (CanExecute(parameter))
-            {
-                _execute(Convert(parameter));
-            }
+            _execute(Convert(parameter));
         }
 
         private static T Convert(object parameter)
@@ -51,7 +41,7 @@ namespace GalaSoft.MvvmLight.Command
             {
                 return t;
             }
-            // Like MvvmLight: try a plain conversion (e.g. a string CommandParameter for a RelayCommand<int>).
+            // A plain conversion (e.g. a string CommandParameter for a RelayCommand<int>).
             return (T)System.Convert.ChangeType(parameter, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
         }
     }

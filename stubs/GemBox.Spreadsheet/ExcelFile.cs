@@ -27,27 +27,22 @@ namespace GemBox.Spreadsheet
         public static LoadOptions XlsxDefault { get; } = new LoadOptions(false);
     }
 
-    /// <summary>Which file format to write, whatever the file's extension.</summary>
+    /// <summary>The caller's save option; the workbook is written in the format it already has (xls here).</summary>
     public class SaveOptions
     {
-        internal bool Xls { get; }
+        private SaveOptions() { }
 
-        private SaveOptions(bool xls) { Xls = xls; }
-
-        public static SaveOptions XlsDefault { get; } = new SaveOptions(true);
-        public static SaveOptions XlsxDefault { get; } = new SaveOptions(false);
+        public static SaveOptions XlsDefault { get; } = new SaveOptions();
     }
 
     /// <summary>A workbook: one NPOI workbook and the wrappers of its sheets.</summary>
     public class ExcelFile
     {
-        private ICellStyle dateStyle;
-
         internal IWorkbook Book { get; private set; }
 
         public ExcelWorksheetCollection Worksheets { get; }
 
-        /// <summary>An empty workbook (no sheets). Its format is settled by the first sheet copied into it, or on save.</summary>
+        /// <summary>An empty workbook (no sheets). Its format is settled by the first sheet copied into it.</summary>
         public ExcelFile() : this(new XSSFWorkbook())
         {
         }
@@ -93,36 +88,18 @@ namespace GemBox.Spreadsheet
 
         #region Save
 
-        /// <summary>Saves in the format the extension names: ".xls" → BIFF8, anything else → xlsx.</summary>
+        /// <summary>Saves in the format the workbook has (every caller saves a workbook in the format it was loaded or copied in).</summary>
         public void Save(string path)
         {
-            SaveFile(path, IsXlsPath(path));
+            using (var file = new FileStream(path, FileMode.Create, FileAccess.Write))
+            {
+                Book.Write(file);
+            }
         }
 
         public void Save(string path, SaveOptions options)
         {
-            SaveFile(path, options.Xls);
-        }
-
-        private void SaveFile(string path, bool xls)
-        {
-            IWorkbook output = Book;
-            if (IsXls(Book) != xls)
-            {
-                // The workbook in memory is of the other kind: write a copy of its sheets.
-                output = NewBook(xls);
-                for (int i = 0; i < Book.NumberOfSheets; i++)
-                {
-                    ISheet sheet = Book.GetSheetAt(i);
-                    SheetCopier.Copy(sheet, output.CreateSheet(sheet.SheetName));
-                }
-                if (output.NumberOfSheets > 0)
-                    output.SetActiveSheet(Math.Min(Book.ActiveSheetIndex, output.NumberOfSheets - 1));
-            }
-            using (var file = new FileStream(path, FileMode.Create, FileAccess.Write))
-            {
-                output.Write(file);
-            }
+            Save(path);
         }
 
         #endregion
@@ -150,21 +127,6 @@ namespace GemBox.Spreadsheet
             if (Book.NumberOfSheets == 0 && IsXls(Book) != IsXls(other))
             {
                 Book = NewBook(IsXls(other));
-                dateStyle = null;
-            }
-        }
-
-        /// <summary>One shared date style per workbook, for DateTime values set on cells without a date format.</summary>
-        internal ICellStyle DateStyle
-        {
-            get
-            {
-                if (dateStyle == null)
-                {
-                    dateStyle = Book.CreateCellStyle();
-                    dateStyle.DataFormat = Book.CreateDataFormat().GetFormat("yyyy-mm-dd");
-                }
-                return dateStyle;
             }
         }
 

@@ -101,7 +101,7 @@ namespace GemBox.Spreadsheet
         /// <summary>
         /// Text → string, number → double (DateTime when the cell has a date format), boolean → bool,
         /// error → its text ("#DIV/0!"), formula → its cached value, blank or missing → null.
-        /// Setting null blanks the cell; DateTime is stored as a date.
+        /// Setting a string writes text; setting null blanks the cell (the only writes the code makes).
         /// </summary>
         public object Value
         {
@@ -136,28 +136,7 @@ namespace GemBox.Spreadsheet
                     cell?.SetBlank();
                     return;
                 }
-                cell = cell ?? npoiRow.CreateCell(column);
-                switch (value)
-                {
-                    case string text:
-                        cell.SetCellValue(text);
-                        break;
-                    case bool flag:
-                        cell.SetCellValue(flag);
-                        break;
-                    case DateTime date:
-                        cell.SetCellValue(date);
-                        if (!DateUtil.IsCellDateFormatted(cell))
-                            cell.CellStyle = row.Sheet.File.DateStyle;
-                        break;
-                    case double _: case float _: case decimal _: case int _: case long _:
-                    case short _: case byte _: case sbyte _: case ushort _: case uint _: case ulong _:
-                        cell.SetCellValue(Convert.ToDouble(value));
-                        break;
-                    default:
-                        cell.SetCellValue(value.ToString());
-                        break;
-                }
+                (cell ?? npoiRow.CreateCell(column)).SetCellValue((string)value);
                 row.Sheet.CellsChanged();
             }
         }

@@ -17,7 +17,7 @@ namespace GemBox.Spreadsheet
         {
             this.file = file;
             for (int i = 0; i < file.Book.NumberOfSheets; i++)
-                sheets.Add(new ExcelWorksheet(file, file.Book.GetSheetAt(i)));
+                sheets.Add(new ExcelWorksheet(file.Book.GetSheetAt(i)));
         }
 
         public int Count => sheets.Count;
@@ -36,13 +36,13 @@ namespace GemBox.Spreadsheet
             }
         }
 
-        /// <summary>Appends a copy of a sheet of any workbook (values, styles, row heights, hidden rows and columns, merged cells).</summary>
+        /// <summary>Appends a copy of a sheet of a workbook of the same kind; an empty workbook takes the source's kind (values, styles, row heights, hidden rows and columns, merged cells).</summary>
         public ExcelWorksheet AddCopy(string newName, ExcelWorksheet source)
         {
             file.UseKindOf(source.Sheet.Workbook);
             ISheet target = file.Book.CreateSheet(newName);
             SheetCopier.Copy(source.Sheet, target);
-            var copy = new ExcelWorksheet(file, target);
+            var copy = new ExcelWorksheet(target);
             sheets.Add(copy);
             return copy;
         }
@@ -57,23 +57,16 @@ namespace GemBox.Spreadsheet
     {
         private int columnCount = -1;   // cached; -1 = to be counted again
 
-        internal ExcelWorksheet(ExcelFile file, ISheet sheet)
+        internal ExcelWorksheet(ISheet sheet)
         {
-            File = file;
             Sheet = sheet;
             Rows = new ExcelRowCollection(this);
             Columns = new ExcelColumnCollection(this);
         }
 
-        internal ExcelFile File { get; }
-
         internal ISheet Sheet { get; }
 
-        public string Name
-        {
-            get => Sheet.SheetName;
-            set => Sheet.Workbook.SetSheetName(Sheet.Workbook.GetSheetIndex(Sheet), value);
-        }
+        public string Name => Sheet.SheetName;
 
         public ExcelRowCollection Rows { get; }
 

@@ -1,16 +1,14 @@
 // Stand-in for GemBox.Spreadsheet (commercial, not served by any registry): the members this code base
 // calls, handing every call on to NPOI (HSSF for .xls, XSSF for .xlsx).
 using System.Collections.Generic;
-using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 
 namespace GemBox.Spreadsheet
 {
     /// <summary>
-    /// Copies one NPOI sheet into another, possibly of another workbook or of the other kind (xls/xlsx):
+    /// Copies one NPOI sheet into another of the same kind (the callers copy .xls sheets into .xls workbooks):
     /// values (formulas as their cached values), row heights, hidden rows and columns, column widths,
-    /// merged cells and protection. Styles: copied whole between .xls workbooks, otherwise number format,
-    /// alignment, wrapping, borders and font only (NPOI cannot clone an xlsx style into another workbook safely).
+    /// merged cells, protection and styles (cloned whole).
     /// </summary>
     internal static class SheetCopier
     {
@@ -74,29 +72,7 @@ namespace GemBox.Spreadsheet
                 return mapped;
 
             mapped = toBook.CreateCellStyle();
-            if (style is HSSFCellStyle && mapped is HSSFCellStyle)
-            {
-                mapped.CloneStyleFrom(style);
-            }
-            else
-            {
-                mapped.DataFormat = toBook.CreateDataFormat().GetFormat(style.GetDataFormatString());
-                mapped.Alignment = style.Alignment;
-                mapped.VerticalAlignment = style.VerticalAlignment;
-                mapped.WrapText = style.WrapText;
-                mapped.BorderLeft = style.BorderLeft;
-                mapped.BorderRight = style.BorderRight;
-                mapped.BorderTop = style.BorderTop;
-                mapped.BorderBottom = style.BorderBottom;
-
-                IFont font = style.GetFont(fromBook);
-                IFont newFont = toBook.CreateFont();
-                newFont.FontName = font.FontName;
-                newFont.FontHeight = font.FontHeight;
-                newFont.IsBold = font.IsBold;
-                newFont.IsItalic = font.IsItalic;
-                mapped.SetFont(newFont);
-            }
+            mapped.CloneStyleFrom(style);
             done.Add(style.Index, mapped);
             return mapped;
         }

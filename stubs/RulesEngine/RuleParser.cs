@@ -11,14 +11,10 @@ namespace RulesEngine
     /// <summary>A compiled formula, returned by <see cref="RuleParser.Compile"/>.</summary>
     public class Expression
     {
-        internal Expression(string formula, NCalcExpression compiled)
+        internal Expression(NCalcExpression compiled)
         {
-            Formula = formula;
             Compiled = compiled;
         }
-
-        /// <summary>The formula as written by the rule.</summary>
-        public string Formula { get; }
 
         internal NCalcExpression Compiled { get; }
     }
@@ -91,7 +87,7 @@ namespace RulesEngine
                 }
                 // The expression belongs to this parser, so it reads this parser's parameters.
                 compiled.EvaluateParameter += (name, args) => args.Result = GetParameter(name);
-                return new Expression(formula, compiled);
+                return new Expression(compiled);
             }
             catch (Exception)
             {

@@ -90,13 +90,13 @@ namespace GrapeCity.Windows.SpreadSheet.Data
         private object value2;
         private bool integerOnly;
 
-        public static DataValidator CreateNumberValidator(ComparisonOperator typeOperator, object v1, object v2, bool isIntegerValue)
+        public static DataValidator CreateNumberValidator(ComparisonOperator comparison, object low, object high, bool integerOnly)
         {
             DataValidator validator = new DataValidator();
-            validator.comparison = typeOperator;
-            validator.value1 = v1;
-            validator.value2 = v2;
-            validator.integerOnly = isIntegerValue;
+            validator.comparison = comparison;
+            validator.value1 = low;
+            validator.value2 = high;
+            validator.integerOnly = integerOnly;
             return validator;
         }
 

@@ -39,11 +39,6 @@ namespace GrapeCity.Windows.SpreadSheet.Data
             get { return sheets; }
         }
 
-        internal HSSFWorkbook CalcBook
-        {
-            get { return calcBook; }
-        }
-
         /// <summary>Raised when a sheet's active cell moves; the control turns it into EnterCell.</summary>
         internal event Action<Worksheet> ActiveCellChanged;
 

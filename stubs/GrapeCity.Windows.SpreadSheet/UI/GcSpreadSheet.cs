@@ -1,5 +1,5 @@
 // Stand-in for GrapeCity Spread for WPF (GrapeCity.Windows.SpreadSheet.UI.GcSpreadSheet): the spreadsheet control.
-// It holds a workbook and one SpreadView (keyboard, editing, clipboard, viewport); there is no cell renderer.
+// It holds a workbook and one SpreadView (key map, viewport); there is no cell renderer, typed entry or clipboard.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -69,7 +69,6 @@ namespace GrapeCity.Windows.SpreadSheet.UI
 
         private void Open(Stream stream)
         {
-            view.StopCellEditing(true);
             workbook.Load(stream);
             view.Reset();
             Invalidate();
@@ -78,7 +77,6 @@ namespace GrapeCity.Windows.SpreadSheet.UI
         /// <summary>Writes every sheet to the stream as a BIFF8 .xls workbook, synchronously; the stream stays open.</summary>
         public void SaveExcel(Stream stream, ExcelFileFormat fileFormat, ExcelSaveFlags saveFlags)
         {
-            view.StopCellEditing(false);
             workbook.Save(stream);
         }
 
@@ -162,19 +160,16 @@ namespace GrapeCity.Windows.SpreadSheet.UI
 
         /// <summary>The active cell of the active sheet moved (by a key, or by SetActiveCell).</summary>
         public event EventHandler<EnterCellEventArgs> EnterCell;
-        /// <summary>A cell was clicked with the left mouse button (after it became the active cell).</summary>
-        public event EventHandler<CellClickEventArgs> CellClick;
-        public event EventHandler<CellClickEventArgs> CellDoubleClick;
         public event EventHandler<ViewportEventArgs> TopRowChanged;
         public event EventHandler<ViewportEventArgs> LeftColumnChanged;
 
-        /// <summary>Cells were copied or cut (Ctrl+C / Ctrl+X).</summary>
+#pragma warning disable CS0067 // clicks, typed entry, the clipboard and drag and drop are not in the stand-in: never raised
+        public event EventHandler<CellClickEventArgs> CellClick;
+        public event EventHandler<CellClickEventArgs> CellDoubleClick;
         public event EventHandler<EventArgs> ClipboardChanged;
         public event EventHandler<ClipboardPastingEventArgs> ClipboardPasting;
         public event EventHandler<ValidationPastingEventArgs> ValidationPasting;
         public event EventHandler<ValidationErrorEventArgs> ValidationError;
-
-#pragma warning disable CS0067 // drag and drop needs a renderer: the stand-in never blocks one
         public event EventHandler<ValidationDragDropBlockEventArgs> ValidationDragDropBlock;
 #pragma warning restore CS0067
 
@@ -190,11 +185,6 @@ namespace GrapeCity.Windows.SpreadSheet.UI
                 Raise(EnterCell, new EnterCellEventArgs(sheet.ActiveRowIndex, sheet.ActiveColumnIndex));
         }
 
-        internal void OnCellClick(CellClickEventArgs e, int clickCount)
-        {
-            Raise(clickCount > 1 ? CellDoubleClick : CellClick, e);
-        }
-
         internal void OnTopRowChanged(ViewportEventArgs e)
         {
             Raise(TopRowChanged, e);
@@ -205,43 +195,16 @@ namespace GrapeCity.Windows.SpreadSheet.UI
             Raise(LeftColumnChanged, e);
         }
 
-        internal void OnClipboardChanged()
-        {
-            Raise(ClipboardChanged, EventArgs.Empty);
-        }
-
-        internal void OnClipboardPasting(ClipboardPastingEventArgs e)
-        {
-            Raise(ClipboardPasting, e);
-        }
-
-        internal void OnValidationPasting(ValidationPastingEventArgs e)
-        {
-            Raise(ValidationPasting, e);
-        }
-
-        internal void OnValidationError(ValidationErrorEventArgs e)
-        {
-            Raise(ValidationError, e);
-        }
-
         #endregion
 
         #region Options
 
-        /// <summary>While true (as while the sheet's Protect is), locked cells cannot be edited or pasted into.</summary>
+        // Options of the real control's renderer, mouse handling, typed entry and clipboard, which the stand-in does
+        // not have; they are kept.
         public bool Protect { get; set; }
-
-        /// <summary>Whether Ctrl+C, Ctrl+X and Ctrl+V copy, cut and paste cells.</summary>
         public bool AutoClipboard { get; set; } = true;
-
-        /// <summary>What a paste copies (handed to ClipboardPasting).</summary>
         public ClipboardPasteOptions ClipBoardOptions { get; set; }
-
-        /// <summary>Whether an entry starting with '=' becomes the cell's formula.</summary>
         public bool CanUserEditFormula { get; set; } = true;
-
-        // Options of the real control's renderer and mouse handling, which the stand-in does not have; they are kept.
         public Visibility TabStripVisibility { get; set; } = Visibility.Visible;
         public bool TabStripEditable { get; set; } = true;
         public bool TabStripInsertTab { get; set; } = true;
