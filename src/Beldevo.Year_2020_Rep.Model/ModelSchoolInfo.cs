@@ -16,16 +16,6 @@ namespace Beldevo.Year_2020_Rep.Model
         }
 
         /// <summary>
-        /// 学校(单位)名称
-        /// </summary>
-        private string _XXMC;
-        public string XXMC
-        {
-            get { return _XXMC; }
-            set { _XXMC = value; }
-        }
-
-        /// <summary>
         /// 地区代码
         /// </summary>
         private string _DQDM;

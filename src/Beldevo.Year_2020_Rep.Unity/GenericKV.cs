@@ -118,15 +118,6 @@ namespace Beldevo.Year_2020_Rep.Unity
         {
         }
 
-        public GenericKV(T1 key1, T2 key2, T3 key3, T4 key4, T5 key5, T6 key6, T7 key7, T8 key8, T9 key9)
-            : base(key1, key2, key3, key4, key5)
-        {
-            _Key6 = key6;
-            _Key7 = key7;
-            _Key8 = key8;
-            _Key9 = key9;
-        }
-
         private T6 _Key6;
         public T6 Key6
         {
@@ -163,12 +154,6 @@ namespace Beldevo.Year_2020_Rep.Unity
     {
         public GenericKV()
         {
-        }
-
-        public GenericKV(T1 key1, T2 key2, T3 key3, T4 key4, T5 key5, T6 key6, T7 key7, T8 key8, T9 key9, T10 key10)
-            : base(key1, key2, key3, key4, key5, key6, key7, key8, key9)
-        {
-            _Key10 = key10;
         }
 
         private T10 _Key10;
