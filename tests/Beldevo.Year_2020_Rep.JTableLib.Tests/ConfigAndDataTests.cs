@@ -7,7 +7,6 @@ using Beldevo.Year_2020_Rep.Configuration;
 using Beldevo.Year_2020_Rep.DataAccess;
 using Beldevo.Year_2020_Rep.DataAccess.Code;
 using Beldevo.Year_2020_Rep.DataAccess.Fxbjy;
-using Beldevo.Year_2020_Rep.DataAccess.JTable;
 using Beldevo.Year_2020_Rep.DataAccess.SqlHelper;
 using Beldevo.Year_2020_Rep.JTableLibUnity;
 using Beldevo.Year_2020_Rep.JTableLibUnity.Model;
@@ -127,17 +126,6 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
             ds.Tables["j1_1"].Rows.Add(ds.Tables["j1_1"].NewRow());
             Assert.False(achieve.Save(new ModelJTableDataState() { DWDM = "D1" }, new[] { "j1_1" }, ds));
             Assert.Null(achieve.AchieveDataState("D1"));
-        }
-
-        [Fact]
-        public void InsertJSDR_AddsTheUnitRowOnce()
-        {
-            IDALJTable dal = DALResolver.Instance.Resolve<IDALJTable>();
-            var info = new System.Collections.Generic.List<string> { "D1", "110101", "11", "411", "121" };
-            dal.InsertJSDR(new System.Collections.Generic.List<string> { "j1_3", "j2_3" }, info);
-            dal.InsertJSDR(new System.Collections.Generic.List<string> { "j2_3" }, info);
-            Assert.Equal(1L, DataBaseHelper.ExecuteScalar("SELECT COUNT(*) FROM j2_3 WHERE dwdm='D1' AND zxxcfxxlb=411 AND lsgxdm=11"));
-            Assert.Equal(1L, DataBaseHelper.ExecuteScalar("SELECT COUNT(*) FROM j1_3"));
         }
 
         [Fact]

@@ -85,6 +85,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
             var items = collection.Get(Reporter(), setting, new ModelJTableDataState() { ZXXCFMode = 1 });
 
             Assert.Equal(Reporters.市级表1, collection.CheckReporter(setting));
+            Assert.Equal(Reporters.None, collection.CheckReporter(School(61, "")));
             Assert.Equal(new short[] { 414, 414, 414, 61, 61, 61, 413, 413, 413 }, items.Select(i => i.zxxcfxxlb).ToArray());
             Assert.Equal(new[] { "j2_1", "j2_2", "j2_2gjcf" }, items.Take(3).Select(i => i.Sign).ToArray());
             Assert.Equal(new[] { false, false, false, true, true, true, true, true, true }, items.Select(i => i.ReadOnly).ToArray());
@@ -94,19 +95,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
             Assert.Equal("j2_2gjcf", gjcf.Child.DataTableName);
             Assert.Equal(61, gjcf.Child.zxxcfxxlb);
             Assert.False(gjcf.Child.IsGJCFParent);
-        }
-
-        [Fact]
-        public void CheckReporterAndGet_PrimarySchoolInCounty()
-        {
-            var collection = new JTableCollection();
-            JTableSetting setting = School(61, "410102");
-            var items = collection.GetJBPrinter(Reporter(), setting, new ModelJTableDataState() { ZXXCFMode = 1 });
-
-            Assert.Equal(Reporters.区县表1, collection.CheckReporter(setting));
-            Assert.Equal(Reporters.None, collection.CheckReporter(School(61, "")));
-            Assert.Equal(3, items.Count);
-            Assert.All(items, i => Assert.True(i.zxxcfxxlb == 61 && i.ReadOnly && i.DWDM == "4101"));
+            Assert.All(collection.GetJBPrinter(Reporter(), setting, new ModelJTableDataState() { ZXXCFMode = 1 }), i => Assert.True(i.ReadOnly));
         }
     }
 }

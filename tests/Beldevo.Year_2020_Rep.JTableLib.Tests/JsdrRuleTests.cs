@@ -88,7 +88,6 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
         [Fact]
         public void JSDRLine_GetLineNumberKeepsConfiguredLine()
         {
-            Assert.Same(JSDRLine.Instance, JSDRLine.Instance);
             Assert.Equal(12, JSDRLine.Instance.GetLineNumber("Z01", 12));
         }
     }

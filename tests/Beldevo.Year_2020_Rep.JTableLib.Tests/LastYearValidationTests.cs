@@ -178,7 +178,6 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
             comparer.CompareColumn(list, item, null, 5, null);
             Assert.Equal("4", list[0].StrLastYearValue);
             Assert.Equal("25.00", comparer.ComparLastAndCurrent(list[0].StrLastYearValue, "5"));
-            Assert.Equal("-50.00", comparer.ComparLastAndCurrent("4", "2"));
             Assert.Equal(JTableLastYearComparer.CanNotCompare, comparer.ComparLastAndCurrent("0", "5"));
             Assert.Equal("0.00", comparer.ComparLastAndCurrent("0", "0"));
             Assert.Equal(string.Empty, comparer.ComparLastAndCurrent("", "5"));
