@@ -178,11 +178,6 @@ namespace GrapeCity.Windows.SpreadSheet.Data
         public int Column { get; private set; }
         public int RowCount { get; private set; }
         public int ColumnCount { get; private set; }
-
-        internal bool Contains(int row, int column)
-        {
-            return row >= Row && row < Row + RowCount && column >= Column && column < Column + ColumnCount;
-        }
     }
 
     /// <summary>The row header (the stand-in draws no headers; the count is kept).</summary>
