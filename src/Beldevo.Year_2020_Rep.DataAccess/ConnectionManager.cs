@@ -70,19 +70,27 @@ namespace Beldevo.Year_2020_Rep.DataAccess
         public DbConnection CreateConnection()
         {
             SqliteConnection connection = new SqliteConnection(_ConnectionString);
-            connection.Open();
-            using (SqliteCommand command = connection.CreateCommand())
+            try
             {
-                command.CommandText = "PRAGMA user_version";
-                if (Convert.ToInt64(command.ExecuteScalar()) == 0)
+                connection.Open();
+                using (SqliteCommand command = connection.CreateCommand())
                 {
-                    using (Stream stream = typeof(ConnectionManager).Assembly.GetManifestResourceStream("CreateTables.sql"))
-                    using (StreamReader reader = new StreamReader(stream))
+                    command.CommandText = "PRAGMA user_version";
+                    if (Convert.ToInt64(command.ExecuteScalar()) == 0)
                     {
-                        command.CommandText = reader.ReadToEnd() + "PRAGMA user_version = 1;";
+                        using (Stream stream = typeof(ConnectionManager).Assembly.GetManifestResourceStream("CreateTables.sql"))
+                        using (StreamReader reader = new StreamReader(stream))
+                        {
+                            command.CommandText = reader.ReadToEnd() + "PRAGMA user_version = 1;";
+                        }
+                        command.ExecuteNonQuery();
                     }
-                    command.ExecuteNonQuery();
                 }
+            }
+            catch
+            {
+                connection.Dispose();
+                throw;
             }
             return connection;
         }

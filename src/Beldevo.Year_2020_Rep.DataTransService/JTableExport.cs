@@ -66,6 +66,8 @@ namespace Beldevo.Year_2020_Rep.DataTransService
             }
             try
             {
+                //工作目录中不留上一个数据包的文件
+                DeleteFolder();
                 ZipFile.ExtractToDirectory(zipPath, _Folder, true);
                 using (SqliteConnection connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = dbName }.ToString()))
                 {
@@ -96,7 +98,7 @@ namespace Beldevo.Year_2020_Rep.DataTransService
 
         private static void ImportTable(DataTable table, string dwdm, bool isCover, SqliteTransaction trans)
         {
-            SqliteCommand command = trans.Connection.CreateCommand();
+            using SqliteCommand command = trans.Connection.CreateCommand();
             command.Transaction = trans;
             command.CommandText = string.Format("PRAGMA table_info(\"{0}\")", table.TableName);
             List<string> existing = new List<string>();

@@ -62,8 +62,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                             ClearSchoolJDataEndsWithX();
                             //清空91或者92上传的机关事业数据
                             ClearSchoolJDataXXLB91Or92Or941();
-                            OnlySave();
-                            MessageBox.Show("临时保存完成", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                            if (OnlySave())
+                                MessageBox.Show("临时保存完成", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
                         }
                         else
                         {
@@ -263,7 +263,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         }
                         JTableContext.Instance.DataState.State = (sbyte)FileState.Mid;
                         JTableContext.Instance.DataState.DataValid = 0;
-                        Save(dataset);
+                        if (!Save(dataset)) break;
                         JTableContext.Instance.DataAchieve.DeleteValidtip(JTableContext.Instance.Setting.DWDM);//转制后必须重新校验
                         var tbnames = JTableContext.Instance.ReporterSetting.Tables.FindAll(itor => itor.IsGJCF).Select(itor => itor.DataTableName).ToArray<string>(); ;
                         JTableContext.Instance.DataAchieve.DeleteDatatables(tbnames, JTableContext.Instance.Setting.DWDM);//清除个机财分数据
@@ -297,8 +297,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         {
                             JTableContext.Instance.DataAchieve.DeleteValidtip(JTableContext.Instance.Setting.DWDM, curtable.Setting.Sign);//清除当前表的校验
                             curtable.ClearWriteableCells();
-                            OnlySave();
-                            MessageBox.Show("单表已清除", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                            if (OnlySave())
+                                MessageBox.Show("单表已清除", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
                         }
                         else
                         {
@@ -564,6 +564,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 catch (Exception err)
                 {
                     log.Error("基表导出EXCEL出现错误", err);
+                    MessageBox.Show("基表导出EXCEL出现错误，请查看日志");
                 }
 
             }

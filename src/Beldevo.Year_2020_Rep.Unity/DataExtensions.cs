@@ -121,7 +121,7 @@ namespace Beldevo.Year_2020_Rep.Unity
             {
                 if (text.Trim().Length == 0)
                     return default(T);
-                if (target != typeof(double) && target != typeof(decimal) && target != typeof(float) && target.IsPrimitive)
+                if (target != typeof(double) && target != typeof(decimal) && target != typeof(float) && target != typeof(bool) && target != typeof(char) && target.IsPrimitive)
                     return (T)Convert.ChangeType(double.Parse(text, CultureInfo.InvariantCulture), target, CultureInfo.InvariantCulture);
             }
             return (T)Convert.ChangeType(value, target, CultureInfo.InvariantCulture);

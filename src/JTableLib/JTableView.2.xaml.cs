@@ -51,7 +51,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         if (spliter.Setting.zxxcfxxlb == 0 || spliter.Setting.zxxcfxxlb == JTableContext.Instance.Setting.XXLBDM)
                         {
                             ObservableCollection<JTableSettingItem> settings = spliter.Settings;
-                            exist = settings.Exists(item => item.SourceDQDM == sourcedqdm && item.SourceLSGXDM == sourcelsgxdm);
+                            exist = settings.Exists(item => item.SourceDQDM == sourcedqdm && item.SourceLSGXDM == sourcelsgxdm && (item.SourceDQDM != oldsourcedqdm || item.SourceLSGXDM != oldsourcelsgxdm));
                             break;
                         }
                     }
@@ -75,8 +75,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                                 t.SourceDQMC = sourcedqmc;
                                 t.SourceLSGXDM = sourcelsgxdm;
                                 t.SourceLSGXMC = sourcelsgxmc;
-                                string e = t.Name2.Replace(oldsourcedqdm, sourcedqdm);
-                                t.Name2 = e.Replace(oldsourcelsgxdm.ToString(), sourcelsgxdm.ToString());
+                                string e = t.Name2.Remove(t.Name2.LastIndexOf(string.Format("-{0}-{1}", oldsourcedqdm, oldsourcelsgxdm)));
+                                t.Name2 = string.Format("{0}-{1}-{2}", e, sourcedqdm, sourcelsgxdm);
                             }
                         }
                         spliter.RerenderDataToView();
@@ -96,7 +96,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         if (spliter.Setting.zxxcfxxlb == zxxcfxxlb)
                         {
                             ObservableCollection<JTableSettingItem> settings = spliter.Settings;
-                            exist = settings.Exists(item => item.SourceDQDM == sourcedqdm && item.SourceLSGXDM == sourcelsgxdm);
+                            exist = settings.Exists(item => item.SourceDQDM == sourcedqdm && item.SourceLSGXDM == sourcelsgxdm && (item.SourceDQDM != oldsourcedqdm || item.SourceLSGXDM != oldsourcelsgxdm));
                             break;
                         }
                     }
@@ -168,15 +168,15 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                                         t.SourceDQMC = sourcedqmc;
                                         t.SourceLSGXDM = sourcelsgxdm;
                                         t.SourceLSGXMC = sourcelsgxmc;
-                                        string e = t.Name2.Replace(oldsourcedqdm, sourcedqdm);
-                                        t.Name2 = e.Replace(oldsourcelsgxdm.ToString(), sourcelsgxdm.ToString());
+                                        string e = t.Name2.Remove(t.Name2.LastIndexOf(string.Format("-{0}-{1}", oldsourcedqdm, oldsourcelsgxdm)));
+                                        t.Name2 = string.Format("{0}-{1}-{2}", e, sourcedqdm, sourcelsgxdm);
                                     }
                                 }
                                 spliter.RerenderDataToView();
                             }
                             else
                             {
-                                spliter.CreateGJCF(sourcedqdm, sourcedqmc, sourcelsgxdm, sourcelsgxmc, (short)gjcfid, null);
+                                spliter.CreateGJCF(sourcedqdm, sourcedqmc, sourcelsgxdm, sourcelsgxmc, (short)gjcfid, bzsm);
                             }
                         }
                     }
@@ -198,8 +198,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                                     t.SourceDQMC = sourcedqmc;
                                     t.SourceLSGXDM = sourcelsgxdm;
                                     t.SourceLSGXMC = sourcelsgxmc;
-                                    string e = t.Name2.Replace(oldsourcedqdm, sourcedqdm);
-                                    t.Name2 = e.Replace(oldsourcelsgxdm.ToString(), sourcelsgxdm.ToString());
+                                    string e = t.Name2.Remove(t.Name2.LastIndexOf(string.Format("-{0}-{1}", oldsourcedqdm, oldsourcelsgxdm)));
+                                    t.Name2 = string.Format("{0}-{1}-{2}", e, sourcedqdm, sourcelsgxdm);
                                 }
                             }
                             spliter.RerenderDataToView();
@@ -208,7 +208,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 }
             }
             RenderJTableTree();
-            OnlySave();
+            bool saved = OnlySave();
             //重置单元格转移事件
             List<JTable> alltables = viewModel.GetAllTables();
             foreach (JTable table in alltables)
@@ -216,7 +216,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 table.CellEnterEvent -= Instance_OnCellSelectedHandler;
                 table.CellEnterEvent += Instance_OnCellSelectedHandler;
             }
-            System.Windows.MessageBox.Show("保存成功！");
+            if (saved)
+                System.Windows.MessageBox.Show("保存成功！");
         }
 
 

@@ -640,18 +640,20 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             InitData(modelItems, setting);
         }
 
-        private void OnlySave()
+        private bool OnlySave()
         {
             try
             {
                 viewModel.DataState.State = 1;
                 viewModel.DataState.DataValid = 0;
                 DataSet result = viewModel.AchieveDataSet();
-                Save(result);
+                return Save(result);
             }
             catch (Exception ex)
             {
                 log.Error("OnlySave Error", ex);
+                MessageBox.Show("保存数据出现错误，请查看日志");
+                return false;
             }
         }
     }

@@ -105,7 +105,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     errorMessage = "请在对比设置中选择上年数据文件！";
                 }
 
-                if (!JTableDataComparer.isHavedSetting())
+                if (value && !JTableDataComparer.isHavedSetting())
                 {
 
                     System.Windows.MessageBox.Show(errorMessage);
@@ -301,11 +301,14 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             CellToolTip.Content = TooltipStrAddWarp(tooltipStr);
             double widthOffset = 0;
             column = JTableSettingHelper.Instance.GetTooltipShowColumn(jtable.Setting.Sign, row, column);
+            int startColumn = jtable.View.GetViewportLeftColumn(0);
             if (column > 0)
             {
                 for (int i = 0; i < column; i++)
                 {
-                    widthOffset += jtable.ActiveSheet.Columns[i].ActualWidth;
+                    //冻结列及视图左列之后的列
+                    if (i < jtable.ActiveSheet.FrozenColumnCount || i >= startColumn)
+                        widthOffset += jtable.ActiveSheet.Columns[i].ActualWidth;
                 }
             }
             double heightOffset = 0;

@@ -79,12 +79,16 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         };
                         md.OnOkHandler += (s, b) =>
                         {
+                            popup.Visibility = Visibility.Collapsed;
                             viewModel.GJCFXXLBS.Add(e.Setting.zxxcfxxlb);
                             CommandStringArgExecute("gjcf");
                         };
                         md.OnCancelHandler += (s, b) =>
                         {
+                            popup.Visibility = Visibility.Collapsed;
                         };
+                        popup.Child = md;
+                        popup.Visibility = Visibility.Visible;
                     }
                     break;
             }
@@ -333,7 +337,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 dataState.State = 1;
                 dataState.DataValid = 0;
             }
-            Save(dataSet);
+            if (!Save(dataSet)) return;
             string errorColumnName = string.Empty;
             if (vaildated)
             {
@@ -394,19 +398,21 @@ System.Windows.MessageBoxImage.Asterisk);
             return true;
         }
 
-        void Save(DataSet ds)
+        bool Save(DataSet ds)
         {
             string[] tableNames = JTableContext.Instance.ReporterSetting.Tables.Select(iterator => iterator.DataTableName).Distinct().ToArray();
             bool saved = JTableContext.Instance.DataAchieve.Save(viewModel.DataState, tableNames, ds);
             if (!saved)
             {
                 System.Windows.MessageBox.Show("保存数据出现错误，请查看日志");
+                return false;
             }
             if (UserContext.Instance.DataBaseOption != DataBaseOptions.SQLiteDB && viewModel.SelectedJTable != null && viewModel.SelectedJTable.IsDirty)
             {
                 DataState.Instance.jbEdit();
             }
             ClearDirty();
+            return true;
         }
 
         bool Split()

@@ -40,7 +40,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
                 throw new ArgumentException("决算导入目的单元格坐标语法错误: " + jigan);
             }
 
-            this.parseSrcExpr(ruleRow.Cells[ColJsSrc].Value.ToString());
+            this.parseSrcExpr(((ruleRow.Cells[ColJsSrc].Value) ?? string.Empty).ToString());
         }
 
         private void parseSrcExpr(string expr)

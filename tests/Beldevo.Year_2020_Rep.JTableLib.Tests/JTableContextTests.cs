@@ -33,6 +33,12 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
             Assert.True(j1_2.Key2.Columns.Contains("j_bnsr_fczzxz"));
             Assert.Equal(File.ReadAllBytes(context.JTableSSXMLPath("j1_2.xlsx")), j1_2.Key3);
             Assert.Equal(7, context.GetAllMapping().Count);
+
+            // 换一个报表配置后, 映射随之更换
+            var reporter = ReporterConfigratrue.ReadReport(2020, Reporters.市级表1);
+            reporter.Tables.RemoveAll(t => t.Sign != "j1_1");
+            context.ReporterSetting = reporter;
+            Assert.Equal("j1_1", Assert.Single(context.GetAllMapping()).Sign);
         }
 
         [Fact]

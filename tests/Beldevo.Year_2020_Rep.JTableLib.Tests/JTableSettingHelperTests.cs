@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -5,6 +6,8 @@ using Beldevo.Year_2020_Rep.Configuration;
 using Beldevo.Year_2020_Rep.JTableLibUnity;
 using Beldevo.Year_2020_Rep.Model;
 using Beldevo.Year_2020_Rep.Model._2015;
+using Beldevo.Year_2020_Rep.Unity;
+using NPOI.XSSF.UserModel;
 using Xunit;
 
 namespace Beldevo.Year_2020_Rep.JTableLib.Tests
@@ -100,6 +103,50 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
             Assert.Equal("其中：生均公用经费支出", helper.getZhibiaoName("fxb2", "2"));
             Assert.Single(helper.getFxbJYInfoList("00", "fxb1", "fxb1_2"));
             Assert.Equal(new[] { "3", "6" }, helper.getYYColumnList("j1_2").Select(i => i.Key4));
+        }
+
+        [Fact]
+        public void RowsWithEmptyCellsAreSkipped()
+        {
+            // 2099 年: 沿用 2020 年的配置表 (其中没有 2099 年的表名列), 基表解释表中一行提示未填列数
+            string baseDir = AppDomain.CurrentDomain.BaseDirectory;
+            foreach (string dir in new[] { "jtable", "FileData" })
+            {
+                string from = Path.Combine(baseDir, dir, "2020");
+                foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+                {
+                    string to = Path.Combine(baseDir, dir, "2099", Path.GetRelativePath(from, file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(to));
+                    File.Copy(file, to, true);
+                }
+            }
+            var book = new XSSFWorkbook();
+            var sheet = book.CreateSheet();
+            string[][] rows = { new[] { "table2099", "name", "column2099", "tooltip", "position", "row_num", "cloumn_num" }, new[] { "j1_1", "机构数", "j_sl_jgs", "提示", "3,2", "", "" } };
+            for (int r = 0; r < rows.Length; r++)
+            {
+                var row = sheet.CreateRow(r);
+                for (int c = 0; c < rows[r].Length; c++)
+                    row.CreateCell(c).SetCellValue(rows[r][c]);
+            }
+            using (var stream = File.Create(Path.Combine(baseDir, "jtable", "2099", "setting_jbjs.xlsx")))
+                book.Write(stream);
+            try
+            {
+                UserContext.Instance.CurrentYear = 2099;
+                var helper = new JTableSettingHelper();
+                Assert.Null(helper.GetTooltip("j1_1", "j_sl_jgs"));
+                Assert.Equal(2, helper.GetTooltipShowColumn("j1_1", 3, 2));
+                // 指标表中无表名、无序号的行在匹配行之前
+                helper.SettingFXBZHIBIAODBList.Insert(0, new GenericKV<string, string, string, string, string, string, string, string, string>());
+                Assert.Equal("其中：生均公用经费支出", helper.getZhibiaoName("fxb2", "2"));
+            }
+            finally
+            {
+                UserContext.Instance.CurrentYear = 2020;
+                Directory.Delete(Path.Combine(baseDir, "jtable", "2099"), true);
+                Directory.Delete(Path.Combine(baseDir, "FileData", "2099"), true);
+            }
         }
     }
 }

@@ -162,6 +162,15 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Tests
             Assert.Single(rows.Rows);
             Assert.Equal(100.0, Convert.ToDouble(rows.Rows[0]["j_sl_nmxss"]));
             Assert.False(export.ImportData(zip, true, (int)AccountTypeOptions.行政, db));
+
+            // 保留解压文件时, 下一个数据包只导入它自己的表
+            var keep = new JTableExport(true, true, null);
+            keep.ImportData(zip, true, 0, db);
+            File.Delete(zip);
+            string other = Path.Combine(folder, "other.db3");
+            keep.ImportData(Package(Table("j1_1", "j_sl_jgs", 4)), true, 0, other);
+            keep.DeleteFolder();
+            Assert.Equal(new[] { "j1_1" }, Query(other, "select name from sqlite_master where type='table'").Rows.Cast<DataRow>().Select(r => r[0]));
         }
 
         [Fact]

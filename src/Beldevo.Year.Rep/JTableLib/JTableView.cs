@@ -329,7 +329,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                             if (this.orgDataList.Count <= 0)
                             {
                                 num = int.Parse(this.postion[0]);
-                                while (num <= this.viewModel.SelectedJTable.ActiveSheet.Rows.Count)
+                                while (num < this.viewModel.SelectedJTable.ActiveSheet.Rows.Count)
                                 {
                                     value2 = new OrgValue {
                                         Row = num,

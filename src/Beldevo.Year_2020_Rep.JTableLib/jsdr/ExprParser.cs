@@ -132,6 +132,12 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
 
 
 
+				if (token.Item2 == ')' && stack.Count == 0)
+
+					throw new ArgumentException("决算导入表达式不合法, 出错位置: " + (i - 1) +
+
+						", 表达式: " + expr);
+
 				stack.Push(token.Item2);
 
 
@@ -175,6 +181,10 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
 						stack.Pop();
 
 						break;
+
+					case '(':
+
+						throw new ArgumentException("决算导入表达式不合法, 括号不匹配, 表达式: " + expr);
 
 				}
 

@@ -106,6 +106,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
             set 
             { 
                 _ReporterSetting = value;
+                _AllMapping = null;
                 SetJTableCellMonitorDic(value);
                 SetTempFile(value);
             }
@@ -249,7 +250,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
 
                 string TempPath = JTableSSXMLPath(TableMaping.TemplatePath);
                 byte[] TempFileByte = null;
-                using (FileStream fsURL = new FileStream(TempPath, FileMode.Open))//读取模板流
+                using (FileStream fsURL = new FileStream(TempPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))//读取模板流
                 {
                     TempFileByte = new byte[fsURL.Length];
                     fsURL.Read(TempFileByte, 0, TempFileByte.Length);

@@ -106,8 +106,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 ExcelFile efXueXiao = this.GetExcelXueXiaoFengMian();
                 result.Add(new GenericKV<string, ExcelFile, string>("coverjxx", efXueXiao, "coverjxx"));
             }
-            string dwdm = viewModel.SelectedSettingItem.DWDM;
-            short xxlbdm = viewModel.SelectedSettingItem.XXLBDM;
+            string dwdm = (viewModel.SelectedSettingItem ?? JTableContext.Instance.Setting).DWDM;
+            short xxlbdm = (viewModel.SelectedSettingItem ?? JTableContext.Instance.Setting).XXLBDM;
             UIElementCollection jtables = viewModel.JTables();
             for (int index = 0; index < jtables.Count; index++)
             {

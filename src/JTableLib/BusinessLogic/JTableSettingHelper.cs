@@ -247,7 +247,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
         {
             if (columnName != null)
             {
-                var kv = _settingList.FirstOrDefault(i => i.Key3.Contains(tableName) && i.Key7 == columnName);
+                var kv = _settingList.FirstOrDefault(i => i.Key3 != null && i.Key3.Contains(tableName) && i.Key7 == columnName);
                 if (kv != null)
                 {
                     return kv.Key8;
@@ -261,7 +261,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
         {
             if (name != null)
             {
-                var kv = _settingList.FirstOrDefault(i => i.Key3.Contains(tableName) && i.Key4.Trim() == name.Trim());
+                var kv = _settingList.FirstOrDefault(i => i.Key3 != null && i.Key3.Contains(tableName) && i.Key4.Trim() == name.Trim());
                 if (kv != null)
                 {
                     return kv.Key8;
@@ -276,7 +276,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
         {
             if (columnName != null)
             {
-                var kv = _settingList.FirstOrDefault(i => i.Key3.Contains(tableName) && i.Key7 == columnName);
+                var kv = _settingList.FirstOrDefault(i => i.Key3 != null && i.Key3.Contains(tableName) && i.Key7 == columnName);
                 if (kv != null)
                 {
                     return kv.Key4;
@@ -338,6 +338,10 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     {
                         if (Int32.Parse(item.Key5.Split(',')[0]) == row)
                         {
+                            if (string.IsNullOrEmpty(item.Key7))
+                            {
+                                return column;
+                            }
                             if (column <= Int32.Parse(item.Key7) + Int32.Parse(item.Key5.Split(',')[1]))
                             {
                                 if (column >= Int32.Parse(item.Key5.Split(',')[1]))
@@ -769,7 +773,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
 
                 foreach (var item in _settingFxbZhibiaoList)
                 {
-                    if (item.Key1.ToUpper() == tableName.ToUpper())
+                    if (item.Key1 != null && item.Key5 != null && item.Key1.ToUpper() == tableName.ToUpper())
                     {
 
                         var tempXuhao = item.Key5.Substring(item.Key5.LastIndexOf("_") + 1, item.Key5.Length - item.Key5.LastIndexOf("_") - 1);

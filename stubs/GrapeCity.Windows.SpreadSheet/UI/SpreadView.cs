@@ -49,6 +49,12 @@ namespace GrapeCity.Windows.SpreadSheet.UI
             return topRow;
         }
 
+        public int GetViewportLeftColumn(int columnViewportIndex)
+        {
+            CheckViewport(columnViewportIndex);
+            return leftColumn;
+        }
+
         internal void ShowRow(int rowViewportIndex, int row, VerticalPosition position)
         {
             CheckViewport(rowViewportIndex);

@@ -402,6 +402,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
                             if (sheet.Rows[i].Cells[k].Value != null && sheet.Rows[i].Cells[k].Value.ToString().Trim() == colName)
                             {
                                 column = k;
+                                isfinded = true;
                                 break;
                             }
                         }

@@ -96,16 +96,16 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
             tempData.Tag(this);
             System.Data.DataRow dr = tempData.Rows[0];
             dr.BeginEdit();
-            var enumerator = this.DataColumnNameToCellDic.GetEnumerator();
             bool noneOutOfIntRange;
             do
             {
                 noneOutOfIntRange = false;
+                var enumerator = this.DataColumnNameToCellDic.GetEnumerator();
                 //重新刷新
                 while (enumerator.MoveNext())
                 {
                     var item = enumerator.Current;
-                    if (item.Value.Item.IsDataCell && item.Value.Item.DataOption != ReadWriteOptions.ReadFormula)
+                    if (item.Value.Item.IsDataCell && item.Value.Item.DataOption != ReadWriteOptions.ReadFormula && item.Value.TResult != null)
                     {
                         object ValueObject = item.Value.TResult.Value;
                         //激活数值自动转换功能 by Rate
@@ -365,6 +365,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
         public virtual void ReanderFormat()
         {
             DataCellListened.Clear();
+            DataColumnNameToCellDic.Clear();
             CellTBR_FZR_LSFS_TBRQClickListened.Clear();
             var items = this.Mapping.Items;
             ModelJTableMappingItem item = null;
@@ -449,7 +450,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
 
                                 this.DataCellListened.Add(new int[] { cellWrite.Row.Index, cellWrite.Column.Index }, item.DataColumnName);
 
-                                if (!Setting.ReadOnly && string.IsNullOrEmpty(cellWrite.Formula))
+                                if (Setting != null && !Setting.ReadOnly && string.IsNullOrEmpty(cellWrite.Formula))
                                 {
                                     cellWrite.Locked = false;
                                 }
@@ -459,7 +460,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                 }
             }
 
-            if (Setting.ReadOnly)
+            if (Setting == null || Setting.ReadOnly)
             {
                 foreach (ModelMappingCell<GrapeCity.Windows.SpreadSheet.Data.Cell> it in this.DataColumnNameToCellDic.Values)
                 {

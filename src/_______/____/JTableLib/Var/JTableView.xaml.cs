@@ -201,8 +201,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             }
             if (repeat)
             {
-                OnlySave();
-                MessageBox.Show("数据有重复,已自动选择数值较大数据并临时保存,请重新校验保存", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                if (OnlySave())
+                    MessageBox.Show("数据有重复,已自动选择数值较大数据并临时保存,请重新校验保存", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
 
@@ -296,7 +296,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                                         }
                                         else
                                         {
-                                            val = Convert.ToInt64(obj);
+                                            val = Convert.ToDouble(obj);
                                         }
                                     }
                                 }
@@ -356,7 +356,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                             for (int j = 0; j < trigger.Rule.Parameters.Count; j++)
                             {
                                 ModelRuleParameter param = trigger.Rule.Parameters[j];
-                                long val = 0;
+                                double val = 0;
                                 var itor = sameZXXCFXXLBJTables.Find((itor2) =>
                                 {
                                     return String.Compare(param.Table, itor2.Setting.DataTableName, true) == 0;
@@ -368,11 +368,11 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                                     {
                                         if (e.Item.Rate > 0)
                                         {
-                                            val = Convert.ToInt64(obj) * e.Item.Rate;
+                                            val = Convert.ToDouble(obj) * e.Item.Rate;
                                         }
                                         else
                                         {
-                                            val = Convert.ToInt64(obj);
+                                            val = Convert.ToDouble(obj);
                                         }
                                     }
                                 }
