@@ -163,7 +163,6 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 new List<GenericKV<short, string, short, string>>();
 
             var itemies = JTableContext.Instance.ReporterSetting.Tables.FindAll(itor => itor.IsGJCF);
-            var remains = viewModel.GJCFXXLBS.ToList();
             #region 由国家拆分到省
             foreach (var gjcfItem in itemies)
             {
@@ -191,7 +190,6 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                             else
                             {
                                 combinedCFStandardItemies.Remove(exit);
-                                remains.Remove(zxxcfxxlb);
                             }
                             
                         }
@@ -201,7 +199,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             if (combinedCFStandardItemies.Count > 0)
             {
                 var builder = new StringBuilder();
-                foreach (var item in remains)
+                foreach (var item in combinedCFStandardItemies.Select(itor => itor.Key1).Distinct())
                 {
                     builder.AppendFormat("\"非同级拆分学校类别代码:{0}\"缺少必须拆分\n", item);
                 }
