@@ -106,8 +106,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 ExcelFile efXueXiao = this.GetExcelXueXiaoFengMian();
                 result.Add(new GenericKV<string, ExcelFile, string>("coverjxx", efXueXiao, "coverjxx"));
             }
-            string dwdm = (viewModel.SelectedSettingItem ?? JTableContext.Instance.Setting).DWDM;
-            short xxlbdm = (viewModel.SelectedSettingItem ?? JTableContext.Instance.Setting).XXLBDM;
+            JTableSetting dwSetting = viewModel.SelectedSettingItem ?? JTableContext.Instance.Setting;
+            string dwdm = dwSetting.DWDM;
+            short xxlbdm = dwSetting.XXLBDM;
             UIElementCollection jtables = viewModel.JTables();
             for (int index = 0; index < jtables.Count; index++)
             {
