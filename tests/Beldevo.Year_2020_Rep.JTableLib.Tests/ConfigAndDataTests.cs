@@ -18,7 +18,7 @@ using Xunit;
 namespace Beldevo.Year_2020_Rep.JTableLib.Tests
 {
     /// <summary>
-    /// 报表配置 (job 8)、DataState (job 5)、SQLite 数据层 (job 10), 每个测试一个临时数据库文件
+    /// 报表配置、DataState、SQLite 数据层, 每个测试一个临时数据库文件
     /// </summary>
     [Collection("Singletons")]
     public class ConfigAndDataTests : TempDatabaseTest

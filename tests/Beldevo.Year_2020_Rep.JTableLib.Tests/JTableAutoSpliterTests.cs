@@ -10,7 +10,7 @@ using Xunit;
 namespace Beldevo.Year_2020_Rep.JTableLib.Tests
 {
     /// <summary>
-    /// job 9: JTableAutoSpliter 按 2020 报表配置把九年一贯制学校(414)拆成小学(61)、初中(413)
+    /// JTableAutoSpliter 按 2020 报表配置把九年一贯制学校(414)拆成小学(61)、初中(413)
     /// </summary>
     [Collection("Singletons")]
     public class JTableAutoSpliterTests

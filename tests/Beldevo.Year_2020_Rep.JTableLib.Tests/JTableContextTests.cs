@@ -7,7 +7,7 @@ using Xunit;
 namespace Beldevo.Year_2020_Rep.JTableLib.Tests
 {
     /// <summary>
-    /// JTableContext (job 7): 随报表配置建立单元格监视字典与临时文件; 非同级拆分序号
+    /// JTableContext: 随报表配置建立单元格监视字典与临时文件; 非同级拆分序号
     /// </summary>
     [Collection("Singletons")]
     public class JTableContextTests

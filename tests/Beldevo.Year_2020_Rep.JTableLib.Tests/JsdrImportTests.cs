@@ -17,7 +17,7 @@ using Xunit;
 namespace Beldevo.Year_2020_Rep.JTableLib.Tests
 {
     /// <summary>
-    /// 决算规则表预处理 (job 2) 与批量导入 (job 3): 规则表与决算表都由测试写入临时目录
+    /// 决算规则表预处理与批量导入: 规则表与决算表都由测试写入临时目录
     /// </summary>
     [Collection("Singletons")]
     public class JsdrImportTests : TempDatabaseTest
