@@ -36,8 +36,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
 
         private bool ValidateAllFENZero()
         {
-            List<JTableSettingItem> list = new List<JTableSettingItem>();
-            List<JTableSettingItem> list2 = new List<JTableSettingItem>();
+            List<JTableSettingItem> zeroIncomeSettings = new List<JTableSettingItem>();
+            List<JTableSettingItem> zeroExpenseSettings = new List<JTableSettingItem>();
             UIElementCollection children = this.viewModel.JTables();
             int j = 0;
             while (j < children.Count)
@@ -47,34 +47,34 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 {
                     if (jtable is JTableSpliter)
                     {
-                        UIElementCollection uIElements = ((JTableSpliter)jtable).AchieveJTables();
-                        for (int i = 0; i < uIElements.Count; i++)
+                        UIElementCollection splitTables = ((JTableSpliter)jtable).AchieveJTables();
+                        for (int i = 0; i < splitTables.Count; i++)
                         {
-                            bool flag = false;
-                            bool flag2 = false;
-                            if (uIElements[i] is JTable)
+                            bool incomeAllZero = false;
+                            bool expenseAllZero = false;
+                            if (splitTables[i] is JTable)
                             {
-                                IJTableBase iJTableBase = uIElements[i] as IJTableBase;
-                                if (iJTableBase.Setting.DataTableName.Contains("j1_2f") || iJTableBase.Setting.DataTableName.Contains("j2_2f"))
+                                IJTableBase splitTable = splitTables[i] as IJTableBase;
+                                if (splitTable.Setting.DataTableName.Contains("j1_2f") || splitTable.Setting.DataTableName.Contains("j2_2f"))
                                 {
-                                    if (JTableContext.Instance.DataState.ZXXCFMode == 1 && iJTableBase.Setting.zxxcfxxlb == ((JTableSetting)iJTableBase.Setting).XXLBDM || (JTableContext.Instance.DataState.ZXXCFMode == 2 && iJTableBase.Setting.zxxcfxxlb != ((JTableSetting)iJTableBase.Setting).XXLBDM || JTableContext.Instance.DataState.ZXXCFMode == 0))
+                                    if (JTableContext.Instance.DataState.ZXXCFMode == (sbyte)ZXXCFMODEEnum.XX && splitTable.Setting.zxxcfxxlb == splitTable.Setting.XXLBDM || (JTableContext.Instance.DataState.ZXXCFMode == (sbyte)ZXXCFMODEEnum.ZXX && splitTable.Setting.zxxcfxxlb != splitTable.Setting.XXLBDM || JTableContext.Instance.DataState.ZXXCFMode == (sbyte)ZXXCFMODEEnum.NOT))
                                     {
-                                        flag = ((JTable)uIElements[i]).IsAllZero;
+                                        incomeAllZero = ((JTable)splitTables[i]).IsAllZero;
                                     }
-                                    if (flag)
+                                    if (incomeAllZero)
                                     {
-                                        list.Add(iJTableBase.Setting);
+                                        zeroIncomeSettings.Add(splitTable.Setting);
                                     }
                                 }
-                                if (iJTableBase.Setting.DataTableName.Contains("j1_3f") || iJTableBase.Setting.DataTableName.Contains("j2_3f"))
+                                if (splitTable.Setting.DataTableName.Contains("j1_3f") || splitTable.Setting.DataTableName.Contains("j2_3f"))
                                 {
-                                    if (JTableContext.Instance.DataState.ZXXCFMode == 1 && iJTableBase.Setting.zxxcfxxlb == ((JTableSetting)iJTableBase.Setting).XXLBDM || (JTableContext.Instance.DataState.ZXXCFMode == 2 && iJTableBase.Setting.zxxcfxxlb != ((JTableSetting)iJTableBase.Setting).XXLBDM || JTableContext.Instance.DataState.ZXXCFMode == 0))
+                                    if (JTableContext.Instance.DataState.ZXXCFMode == (sbyte)ZXXCFMODEEnum.XX && splitTable.Setting.zxxcfxxlb == splitTable.Setting.XXLBDM || (JTableContext.Instance.DataState.ZXXCFMode == (sbyte)ZXXCFMODEEnum.ZXX && splitTable.Setting.zxxcfxxlb != splitTable.Setting.XXLBDM || JTableContext.Instance.DataState.ZXXCFMode == (sbyte)ZXXCFMODEEnum.NOT))
                                     {
-                                        flag2 = ((JTable)uIElements[i]).IsAllZero;
+                                        expenseAllZero = ((JTable)splitTables[i]).IsAllZero;
                                     }
-                                    if (flag2)
+                                    if (expenseAllZero)
                                     {
-                                        list2.Add(iJTableBase.Setting);
+                                        zeroExpenseSettings.Add(splitTable.Setting);
                                     }
                                 }
                             }
@@ -87,55 +87,45 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 }
                 j++;
             }
-            bool flag3 = false;
-            JTableSettingItem jTableSettingItem = null;
-            using (List<JTableSettingItem>.Enumerator enumerator = list.GetEnumerator())
+            bool pairFound = false;
+            JTableSettingItem zeroPairSetting = null;
+            foreach (JTableSettingItem itor1 in zeroIncomeSettings)
             {
-                while (enumerator.MoveNext())
+                if (pairFound)
                 {
-                    JTableSettingItem itor1 = enumerator.Current;
-                    if (flag3)
+                    break;
+                }
+                foreach (JTableSettingItem itor2 in zeroExpenseSettings)
+                {
+                    if (!string.IsNullOrEmpty(itor1.Name) && !string.IsNullOrEmpty(itor2.Name) && itor1.Name.Replace("收入", "") == itor2.Name.Replace("支出", ""))
                     {
+                        pairFound = true;
+                        zeroPairSetting = itor1;
                         break;
-                    }
-                    using (List<JTableSettingItem>.Enumerator enumerator2 = list2.GetEnumerator())
-                    {
-                        while (enumerator2.MoveNext())
-                        {
-                            JTableSettingItem itor2 = enumerator2.Current;
-                            if (!string.IsNullOrEmpty(itor1.Name) && !string.IsNullOrEmpty(itor2.Name) && itor1.Name.Replace("收入", "") == itor2.Name.Replace("支出", ""))
-                            {
-                                flag3 = true;
-                                jTableSettingItem = itor1;
-                                break;
-                            }
-                        }
                     }
                 }
             }
-            if (flag3)
+            if (pairFound)
             {
-                MessageBox.Show(string.Format("资金来源地区：{0}，资金来源部门：{1}的非同级收支均为0，请删除该套非同级表!", jTableSettingItem.SourceDQMC, jTableSettingItem.SourceLSGXMC), "提示");
+                MessageBox.Show(string.Format("资金来源地区：{0}，资金来源部门：{1}的非同级收支均为0，请删除该套非同级表!", zeroPairSetting.SourceDQMC, zeroPairSetting.SourceLSGXMC), "提示");
                 return true;
             }
             return false;
         }
 
-        private void viewModel_OnJTableSettingItemChangedHandler(object arg1, JTableSettingItemArgs arg2)
+        private void viewModel_OnJTableSettingItemChangedHandler(object sender, JTableSettingItemArgs e)
         {
             this.Dispatcher.Invoke(new Action(delegate {
-                ObservableCollection<JTableNode> itemsSource;
-                Action<TreeViewItem, JTableNode> action = null;
-                if (arg2.jTable == null)
+                if (e.jTable == null)
                 {
                     this.viewModel.SelectedSettingItem2 = null;
                     this.viewModel.SelectedJTable = null;
                 }
                 else
                 {
-                    this.viewModel.SelectedSettingItem2 = arg2.jTable.Setting;
-                    this.viewModel.SelectedJTable = arg2.jTable;
-                    itemsSource = this.tree2.ItemsSource as ObservableCollection<JTableNode>;
+                    this.viewModel.SelectedSettingItem2 = e.jTable.Setting;
+                    this.viewModel.SelectedJTable = e.jTable;
+                    ObservableCollection<JTableNode> itemsSource = this.tree2.ItemsSource as ObservableCollection<JTableNode>;
                     if (itemsSource != null)
                     {
                         if (this.tree2.ItemContainerGenerator.Status != GeneratorStatus.ContainersGenerated)
@@ -145,24 +135,19 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                             this.tree2.InvalidateVisual();
                             this.tree2.UpdateLayout();
                         }
-                        ItemContainerGenerator itemContainerGenerator = this.tree2.ItemContainerGenerator;
-                        ObservableCollection<JTableNode> nodelist = itemsSource;
-                        if (action == null)
-                        {
-                            action = delegate (TreeViewItem view, JTableNode item) {
-                                if ((view == null) || (item == null))
-                                {
-                                    return;
-                                }
-                                view.IsSelected = false;
-                                JTableSettingItem tag = item.Tag as JTableSettingItem;
-                                if ((object)tag == (object)arg2.jTable.Setting)
-                                {
-                                    view.IsSelected = true;
-                                }
-                            };
-                        }
-                        this.FindTreeViewItem(itemContainerGenerator, nodelist, action);
+                        Action<TreeViewItem, JTableNode> action = delegate (TreeViewItem view, JTableNode item) {
+                            if ((view == null) || (item == null))
+                            {
+                                return;
+                            }
+                            view.IsSelected = false;
+                            JTableSettingItem tag = item.Tag as JTableSettingItem;
+                            if (tag == e.jTable.Setting)
+                            {
+                                view.IsSelected = true;
+                            }
+                        };
+                        this.FindTreeViewItem(this.tree2.ItemContainerGenerator, itemsSource, action);
                     }
                 }
             }), new object[0]);
@@ -186,14 +171,12 @@ namespace Beldevo.Year_2020_Rep.JTableLib
 
         private void FinalAccount()
         {
-            bool? isChecked = this.isOpenContrast.IsChecked;
-            bool flag = true;
-            if ((isChecked.GetValueOrDefault() == flag) && isChecked.HasValue)
+            if (this.isOpenContrast.IsChecked == true)
             {
                 this.restoreOrgData();
                 this.isOpenContrast.IsChecked = false;
             }
-            if (!string.IsNullOrEmpty(backSign) && (backSign != ((JTableSetting)this.viewModel.SelectedJTable.Setting).DWDM))
+            if (!string.IsNullOrEmpty(backSign) && (backSign != this.viewModel.SelectedJTable.Setting.DWDM))
             {
                 this.backFormula = new Dictionary<string, string>();
             }
@@ -204,34 +187,30 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 {
                     item = (this.viewModel.JTables()[i] as JTableSpliter).AchieveJTables()[0] as JTable;
                 }
-                backSign = ((JTableSetting)item.Setting).DWDM;
-                using (List<ModelJTableMappingItem>.Enumerator enumerator = ((from j in item.Mapping.Items
+                backSign = item.Setting.DWDM;
+                foreach (ModelJTableMappingItem mappingItem in (from j in item.Mapping.Items
                     where j.ExcelPosition != null
-                    select j).ToList<ModelJTableMappingItem>()).GetEnumerator())
+                    select j).ToList<ModelJTableMappingItem>())
                 {
-                    while (enumerator.MoveNext())
+                    if (this.IsFinalAccounts)
                     {
-                        ModelJTableMappingItem row = enumerator.Current;
-                        if (this.IsFinalAccounts)
+                        if (this.backFormula.ContainsKey(item.Setting.Sign + mappingItem.ExcelPos))
                         {
-                            if (this.backFormula.ContainsKey(item.Setting.Sign + row.ExcelPos))
-                            {
-                                item.ActiveSheet.Cells[row.ExcelPosition[0], row.ExcelPosition[1]].Formula = this.backFormula[item.Setting.Sign + row.ExcelPos];
-                            }
+                            item.ActiveSheet.Cells[mappingItem.ExcelPosition[0], mappingItem.ExcelPosition[1]].Formula = this.backFormula[item.Setting.Sign + mappingItem.ExcelPos];
                         }
-                        else
+                    }
+                    else
+                    {
+                        string formula = item.ActiveSheet.Cells[mappingItem.ExcelPosition[0], mappingItem.ExcelPosition[1]].Formula;
+                        if (!string.IsNullOrEmpty(formula))
                         {
-                            string str = item.ActiveSheet.Cells[row.ExcelPosition[0], row.ExcelPosition[1]].Formula;
-                            if (!string.IsNullOrEmpty(str))
+                            if (!this.backFormula.ContainsKey(item.Setting.Sign + mappingItem.ExcelPos))
                             {
-                                if (!this.backFormula.ContainsKey(item.Setting.Sign + row.ExcelPos))
-                                {
-                                    this.backFormula.Add(item.Setting.Sign + row.ExcelPos, str);
-                                }
-                                string text = item.ActiveSheet.Cells[row.ExcelPosition[0], row.ExcelPosition[1]].Text;
-                                item.ActiveSheet.Cells[row.ExcelPosition[0], row.ExcelPosition[1]].Formula = string.Empty;
-                                item.ActiveSheet.Cells[row.ExcelPosition[0], row.ExcelPosition[1]].Text = text;
+                                this.backFormula.Add(item.Setting.Sign + mappingItem.ExcelPos, formula);
                             }
+                            string text = item.ActiveSheet.Cells[mappingItem.ExcelPosition[0], mappingItem.ExcelPosition[1]].Text;
+                            item.ActiveSheet.Cells[mappingItem.ExcelPosition[0], mappingItem.ExcelPosition[1]].Formula = string.Empty;
+                            item.ActiveSheet.Cells[mappingItem.ExcelPosition[0], mappingItem.ExcelPosition[1]].Text = text;
                         }
                     }
                 }
@@ -245,8 +224,6 @@ namespace Beldevo.Year_2020_Rep.JTableLib
 
         private void setDefault(string name)
         {
-            ObservableCollection<JTableNode> itemsSource;
-            Action<TreeViewItem, JTableNode> action = null;
             if (JTableContext.Instance.LastSelectedTableName != null)
             {
                 name = JTableContext.Instance.LastSelectedTableName;
@@ -259,7 +236,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             {
                 name = "收入表";
             }
-            itemsSource = this.tree2.ItemsSource as ObservableCollection<JTableNode>;
+            ObservableCollection<JTableNode> itemsSource = this.tree2.ItemsSource as ObservableCollection<JTableNode>;
             if (itemsSource != null)
             {
                 if (this.tree2.ItemContainerGenerator.Status != GeneratorStatus.ContainersGenerated)
@@ -269,33 +246,25 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     this.tree2.InvalidateVisual();
                     this.tree2.UpdateLayout();
                 }
-                ItemContainerGenerator itemContainerGenerator = this.tree2.ItemContainerGenerator;
-                ObservableCollection<JTableNode> nodelist = itemsSource;
-                if (action == null)
-                {
-                    action = delegate (TreeViewItem view, JTableNode item) {
-                        if ((view == null) || (item == null))
-                        {
-                            return;
-                        }
-                        view.IsSelected = false;
-                        JTableSettingItem tag = item.Tag as JTableSettingItem;
-                        if ((tag != null) && (tag.Name2 == name))
-                        {
-                            this.viewModel.SelectedSettingItem = item.Tag as JTableSettingItem;
-                            this.isSelectedTree = true;
-                        }
-                    };
-                }
-                this.FindTreeViewItem2(itemContainerGenerator, nodelist, action);
+                Action<TreeViewItem, JTableNode> action = delegate (TreeViewItem view, JTableNode item) {
+                    if ((view == null) || (item == null))
+                    {
+                        return;
+                    }
+                    view.IsSelected = false;
+                    JTableSettingItem tag = item.Tag as JTableSettingItem;
+                    if ((tag != null) && (tag.Name2 == name))
+                    {
+                        this.viewModel.SelectedSettingItem = item.Tag as JTableSettingItem;
+                        this.isSelectedTree = true;
+                    }
+                };
+                this.FindTreeViewItem2(this.tree2.ItemContainerGenerator, itemsSource, action);
             }
         }
 
         private void setCompareData(CellEventArgs e)
         {
-            int num;
-            OrgValue value2;
-            OrgValue value3;
             if (this.IsOpenContrast)
             {
                 if (((this.viewModel.SelectedJTable == null) || (this.viewModel.SelectedJTable.ActiveSheet == null)) || ((this.viewModel.SelectedJTable.ActiveSheet.ActiveColumn == null) || (this.currentDBColumn == this.viewModel.SelectedJTable.ActiveSheet.ActiveColumn.Index)))
@@ -328,52 +297,50 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                             }
                             if (this.orgDataList.Count <= 0)
                             {
-                                num = int.Parse(this.postion[0]);
-                                while (num < this.viewModel.SelectedJTable.ActiveSheet.Rows.Count)
+                                int sheetRow = int.Parse(this.postion[0]);
+                                while (sheetRow < this.viewModel.SelectedJTable.ActiveSheet.Rows.Count)
                                 {
-                                    value2 = new OrgValue {
-                                        Row = num,
+                                    OrgValue dwValue = new OrgValue {
+                                        Row = sheetRow,
                                         Column = int.Parse(this.postion[1])
                                     };
-                                    if (this.viewModel.SelectedJTable.ActiveSheet.GetValue(num, value2.Column) != null)
+                                    if (this.viewModel.SelectedJTable.ActiveSheet.GetValue(sheetRow, dwValue.Column) != null)
                                     {
-                                        value2.value = this.viewModel.SelectedJTable.ActiveSheet.GetValue(num, value2.Column).ToString();
-                                        value2.styleName = this.viewModel.SelectedJTable.ActiveSheet.Cells[num, value2.Column].StyleName;
-                                        this.orgDataList.Add(value2);
+                                        dwValue.value = this.viewModel.SelectedJTable.ActiveSheet.GetValue(sheetRow, dwValue.Column).ToString();
+                                        dwValue.styleName = this.viewModel.SelectedJTable.ActiveSheet.Cells[sheetRow, dwValue.Column].StyleName;
+                                        this.orgDataList.Add(dwValue);
                                     }
-                                    value3 = new OrgValue {
-                                        Row = num,
+                                    OrgValue dmValue = new OrgValue {
+                                        Row = sheetRow,
                                         Column = int.Parse(this.postion[1]) + 1
                                     };
-                                    if (this.viewModel.SelectedJTable.ActiveSheet.GetValue(num, value3.Column) != null)
+                                    if (this.viewModel.SelectedJTable.ActiveSheet.GetValue(sheetRow, dmValue.Column) != null)
                                     {
-                                        value3.value = this.viewModel.SelectedJTable.ActiveSheet.GetValue(num, value3.Column).ToString();
-                                        value3.styleName = this.viewModel.SelectedJTable.ActiveSheet.Cells[num, value3.Column].StyleName;
-                                        this.orgDataList.Add(value3);
+                                        dmValue.value = this.viewModel.SelectedJTable.ActiveSheet.GetValue(sheetRow, dmValue.Column).ToString();
+                                        dmValue.styleName = this.viewModel.SelectedJTable.ActiveSheet.Cells[sheetRow, dmValue.Column].StyleName;
+                                        this.orgDataList.Add(dmValue);
                                     }
-                                    num++;
+                                    sheetRow++;
                                 }
                             }
                             if (!JTableContext.Instance.JTableCellMonitorDic.ContainsKey(e.Setting.Sign))
                             {
                                 JTableContext.Instance.AddJTableCellMonitorDic(e.Setting.Sign, "columnName", "actiionType");
                             }
-                            int row = e.Row;
-                            int column = e.Column;
                             JTable selectedJTable = this.viewModel.SelectedJTable;
-                            List<ModelJTableCompareData> compareDataList = JTableSettingHelper.Instance.getCompareDataList(e.Setting.Sign, row, column);
+                            List<ModelJTableCompareData> compareDataList = JTableSettingHelper.Instance.getCompareDataList(e.Setting.Sign, e.Row, e.Column);
                             for (int i = 0; i < compareDataList.Count; i++)
                             {
-                                object obj3 = selectedJTable.GetValue(e.Setting.Sign, compareDataList[i].ColumnName);
-                                if (obj3 != null)
+                                object currentValue = selectedJTable.GetValue(e.Setting.Sign, compareDataList[i].ColumnName);
+                                if (currentValue != null)
                                 {
-                                    if (string.IsNullOrEmpty(obj3.ToString()))
+                                    if (string.IsNullOrEmpty(currentValue.ToString()))
                                     {
                                         compareDataList[i].CurrentYearValue = 0.0;
                                     }
                                     else
                                     {
-                                        compareDataList[i].CurrentYearValue = double.Parse(obj3.ToString());
+                                        compareDataList[i].CurrentYearValue = double.Parse(currentValue.ToString());
                                     }
                                 }
                             }
@@ -390,12 +357,12 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                                 }
                                 else
                                 {
-                                    string str = "上年";
+                                    string lastYearTitle = "上年";
                                     if ((e.Setting.Sign == "j1_3") || (e.Setting.Sign == "j1_4") || (e.Setting.Sign == "j1_5") || (e.Setting.Sign == "j1_6") || (e.Setting.Sign == "j1_7") || (e.Setting.Sign == "j2_3") || (e.Setting.Sign == "j2_3f") || (e.Setting.Sign == "j2_4") || (e.Setting.Sign == "j2_5") || (e.Setting.Sign == "j2_6"))
                                     {
-                                        str = string.Format("上年（第{0}列）", (e.Column - int.Parse(this.postion[1])) - 1);
+                                        lastYearTitle = string.Format("上年（第{0}列）", (e.Column - int.Parse(this.postion[1])) - 1);
                                     }
-                                    this.viewModel.SelectedJTable.ActiveSheet.SetValue(int.Parse(this.postion[0]), int.Parse(this.postion[1]), str);
+                                    this.viewModel.SelectedJTable.ActiveSheet.SetValue(int.Parse(this.postion[0]), int.Parse(this.postion[1]), lastYearTitle);
                                     this.viewModel.SelectedJTable.ActiveSheet.SetValue(int.Parse(this.postion[0]), int.Parse(this.postion[1]) + 1, "增减(%)");
                                 }
                                 this.viewModel.SelectedJTable.ActiveSheet.Cells[int.Parse(this.postion[0]), int.Parse(this.postion[1])].Foreground = new SolidColorBrush(Colors.Blue);
@@ -452,12 +419,12 @@ namespace Beldevo.Year_2020_Rep.JTableLib
         {
             if (this.orgDataList != null)
             {
-                foreach (OrgValue value2 in this.orgDataList)
+                foreach (OrgValue orgValue in this.orgDataList)
                 {
-                    if (value2.value != null)
+                    if (orgValue.value != null)
                     {
-                        this.viewModel.SelectedJTable.ActiveSheet.SetValue(value2.Row, value2.Column, value2.value);
-                        this.viewModel.SelectedJTable.ActiveSheet.Cells[value2.Row, value2.Column].StyleName = value2.styleName;
+                        this.viewModel.SelectedJTable.ActiveSheet.SetValue(orgValue.Row, orgValue.Column, orgValue.value);
+                        this.viewModel.SelectedJTable.ActiveSheet.Cells[orgValue.Row, orgValue.Column].StyleName = orgValue.styleName;
                     }
                 }
             }
@@ -475,18 +442,18 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             this.postion = null;
         }
 
-        private void JTableCellValueChangedHandler(int[] po, string value)
+        private void JTableCellValueChangedHandler(int[] cellPosition, string value)
         {
             if (this._IsOpenContrast && !this.isNowSave)
             {
-                object obj2 = this.viewModel.SelectedJTable.ActiveSheet.Cells[po[0], int.Parse(this.postion[1])].Value;
-                if ((obj2 != null) && (value != null))
+                object lastYearValue = this.viewModel.SelectedJTable.ActiveSheet.Cells[cellPosition[0], int.Parse(this.postion[1])].Value;
+                if ((lastYearValue != null) && (value != null))
                 {
                     this.viewModel.SelectedJTable.SuspendEvent();
-                    string str = this.JTableDataComparer.ComparLastAndCurrent(obj2.ToString(), value);
-                    if (!string.IsNullOrEmpty(str))
+                    string change = this.JTableDataComparer.ComparLastAndCurrent(lastYearValue.ToString(), value);
+                    if (!string.IsNullOrEmpty(change))
                     {
-                        this.viewModel.SelectedJTable.ActiveSheet.SetValue(po[0], int.Parse(this.postion[1]) + 1, str);
+                        this.viewModel.SelectedJTable.ActiveSheet.SetValue(cellPosition[0], int.Parse(this.postion[1]) + 1, change);
                     }
                     this.viewModel.SelectedJTable.ResumeEvent();
                 }
