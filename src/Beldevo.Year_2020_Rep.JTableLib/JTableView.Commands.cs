@@ -435,7 +435,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 if (it.Sign == "j1_1" || it.Sign == "j2_1") 
                 { 
                     //记录基数据行数，设置A25行单位数汇总公式使用
-                    curjgs = ((JTableSetting)it).JGS;
+                    curjgs = it.JGS;
                 }
                 JTableLib.Common.IJTableBase jtable = null;
                 if (it.IsGJCFParent)
@@ -443,12 +443,12 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     JTableSpliter js = new JTableSpliter();
                     js.OnJTableSettingItemChangedHandler += new EventHandler<JTableSettingItemArgs>(this.viewModel_OnJTableSettingItemChangedHandler);
                     js.OnGCJFDeleteHandler += new EventHandler<GJCFDeleteEventArgs>(jtableSpliter_OnGCJFDeleteHandler);
-                    jtable = js as JTableLib.Common.IJTableBase;
+                    jtable = js;
                     jtable.Init(it);
                 }
                 else
                 {
-                    jtable = new JTable() as JTableLib.Common.IJTableBase;
+                    jtable = new JTable();
                     it.Reserved2 = curjgs;
                     jtable.Init(it);
                 }
@@ -492,10 +492,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     if (jts[i] is JTableLib.Common.JTableSpliter)
                     {
                         var spliter = jts[i] as JTableLib.Common.JTableSpliter;
-                        if (spliter.Setting.zxxcfxxlb != zxxcfxxlb && ((JTableSetting)spliter.Setting).XXLBDM != spliter.Setting.zxxcfxxlb)
+                        if (spliter.Setting.zxxcfxxlb != zxxcfxxlb && spliter.Setting.XXLBDM != spliter.Setting.zxxcfxxlb)
                         {//当前字为小学，拆分列不是自己，是其他的拆分列时，则确认是否包含列的数据，只删除对应拆分列的数据}
-                            var Gjff_bqy = spliter.Settings;
-                            hasGJCF = Gjff_bqy.Exists((itor) => { return itor.SourceDQDM == sourceDQDM && itor.SourceLSGXDM == sourceLSGXDM; });
+                            hasGJCF = spliter.Settings.Exists((itor) => { return itor.SourceDQDM == sourceDQDM && itor.SourceLSGXDM == sourceLSGXDM; });
                             if (hasGJCF) { break; }
                         }
                     }
@@ -511,7 +510,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                             spliter.DelelteGJCF(sourceDQDM, sourceLSGXDM);
                         }
                         //清除默认的当前表所属学校对应的数据列，提高删除的准确性     个机财分第一行拆分是默认的
-                        if (!hasGJCF && ((JTableSetting)spliter.Setting).XXLBDM == spliter.Setting.zxxcfxxlb)
+                        if (!hasGJCF && spliter.Setting.XXLBDM == spliter.Setting.zxxcfxxlb)
                         {
                             spliter.DelelteGJCF(sourceDQDM, sourceLSGXDM);
                         }
@@ -542,9 +541,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     var items = this.viewModel.JTables();
                     for (int i = 0; i < items.Count; i++)
                     {
-                        foreach (System.IO.Stream AchieveData in (items[i] as JTableLib.Common.IJTableBase).AchieveExcel())
+                        foreach (System.IO.Stream excelStream in (items[i] as JTableLib.Common.IJTableBase).AchieveExcel())
                         {
-                            var template = GemBox.Spreadsheet.ExcelFile.Load(AchieveData, GemBox.Spreadsheet.LoadOptions.XlsDefault);
+                            var template = GemBox.Spreadsheet.ExcelFile.Load(excelStream, GemBox.Spreadsheet.LoadOptions.XlsDefault);
                             wb.Worksheets.AddCopy(template.Worksheets[0].Name.Trim(new char[] { '_' }), template.Worksheets[0]);
                             wb.Worksheets[wb.Worksheets.Count - 1].Protected = false;
                         }

@@ -362,7 +362,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             viewModel.FinalAccountsVisible = false;
             viewModel.GJCFBtnVisible = false;
             viewModel.DataState = JTableContext.Instance.DataState;
-            var items = connection.Get(JTableContext.Instance.ReporterSetting, setting, JTableContext.Instance.DataState);
+            var items = jtableCollection.Get(JTableContext.Instance.ReporterSetting, setting, JTableContext.Instance.DataState);
             InitView(items, setting);
             LoadData(dataset);
         }
@@ -378,7 +378,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             viewModel.GJCFBtnVisible = false;
             viewModel.DBReasonBtnVisible = false;
             viewModel.DataState = JTableContext.Instance.DataState;
-            var items = connection.GetJBPrinter(JTableContext.Instance.ReporterSetting, setting, JTableContext.Instance.DataState);
+            var items = jtableCollection.GetJBPrinter(JTableContext.Instance.ReporterSetting, setting, JTableContext.Instance.DataState);
             InitView(items, setting);
             LoadData(dataset);
         }
@@ -393,7 +393,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             }
             JTableContext.Instance.Year = year;
             JTableContext.Instance.Setting = setting;
-            Reporters reporter = connection.CheckReporter(JTableContext.Instance.Setting);
+            Reporters reporter = jtableCollection.CheckReporter(JTableContext.Instance.Setting);
             if (reporter != Reporters.None)
             {
                 Load(reporter, JTableContext.Instance.Setting);

@@ -57,7 +57,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     if (value && !viewModel.GJCFXXLBS.Contains(e.Setting.zxxcfxxlb) && viewModel.SelectedSettingItem != null)
                     {
                         //如果存在拆分情况
-                        bool canShow = false;
+                        bool alreadySplit = false;
                         UIElementCollection jTables = viewModel.JTables();
                         for (int i = 0; i < jTables.Count; i++)
                         {
@@ -66,11 +66,11 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                                 JTableSpliter sp = jTables[i] as JTableSpliter;
                                 if (sp.Setting.zxxcfxxlb == e.Setting.zxxcfxxlb && sp.Settings.Count > 1)
                                 {
-                                    canShow = true;
+                                    alreadySplit = true;
                                 }
                             }
                         }
-                        if (canShow) return;
+                        if (alreadySplit) return;
                         Trace.WriteLine("共建拆分:" + e.Setting.zxxcfxxlb);
                         MessageDialog md = new MessageDialog
                         {
@@ -260,7 +260,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             bool useLastYearData = true;
             if (withSplit && JTableContext.Instance.DataState.ZXXCFMode > 0)
             {
-                if (JTableContext.Instance.DataState.ZXXCFMode == 1) //按比例拆分
+                if (JTableContext.Instance.DataState.ZXXCFMode == (sbyte)ZXXCFMODEEnum.XX) //按比例拆分
                 {
                     //判断年初年末是否为零
                     bool yearZero = false;
@@ -304,7 +304,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         dataSet = viewModel.AchieveDataSet();
                         dataState = JTableContext.Instance.DataState;
                         dataState.NullDescription = string.Empty;
-                        dataState.State = 1;
+                        dataState.State = (sbyte)FileState.Mid;
                         dataState.DataValid = 0;
                         Save(dataSet);
                         System.Windows.MessageBox.Show("年初年末学生数为零，需要转成手动拆分", "提示", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
@@ -314,8 +314,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 }
                 else //按报表拆分
                 {
-                    var valid = ValidaateJYSRAndJYZC();
-                    if (!valid)
+                    if (!ValidateJYSRAndJYZC())
                     {
                         System.Windows.MessageBox.Show("拆分学校经营收入应都大于等于经营支出，或都小于经营支出！", "提示", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                         return;
@@ -326,20 +325,20 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             dataSet = viewModel.AchieveDataSet();
             dataState = JTableContext.Instance.DataState;
             dataState.NullDescription = string.Empty;
-            bool vaildated = Vaildate(dataSet);
-            if (vaildated && useLastYearData != false)
+            bool validated = Vaildate(dataSet);
+            if (validated && useLastYearData != false)
             {
-                dataState.State = 2;
+                dataState.State = (sbyte)FileState.Valid;
                 dataState.DataValid = 1;
             }
             else
             {
-                dataState.State = 1;
+                dataState.State = (sbyte)FileState.Mid;
                 dataState.DataValid = 0;
             }
             if (!Save(dataSet)) return;
             string errorColumnName = string.Empty;
-            if (vaildated)
+            if (validated)
             {
                 if (useLastYearData)
                 {
@@ -348,14 +347,14 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         System.Windows.MessageBox.Show("校验并保存完成", "提示", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                     else
                     {
-                        dataState.State = 1;
+                        dataState.State = (sbyte)FileState.Mid;
                         dataState.DataValid = 0;
                         JTableContext.Instance.DataAchieve.Save(viewModel.DataState);
                         System.Windows.MessageBox.Show("拆分数据不平,请联系开发商!", "提示", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                     }
                 }
             }
-            if (vaildated && useLastYearData == false)
+            if (validated && useLastYearData == false)
             {
                 if (JTableContext.Instance.DataState.ZXXCFMode > 0)
                 {
@@ -377,7 +376,7 @@ System.Windows.MessageBoxImage.Asterisk);
         /// 校验各拆分学校经营收入与经营支出的大小关系是否一致
         /// </summary>
         /// <returns></returns>
-        bool ValidaateJYSRAndJYZC()
+        bool ValidateJYSRAndJYZC()
         {
             var dataSet = viewModel.AchieveDataSet();
             var jysr_biaozhou = dataSet.Tables["j2_2"];
@@ -423,7 +422,7 @@ System.Windows.MessageBoxImage.Asterisk);
             {
                 JTableContext.Instance.Setting.SettingValues.Clear();
             }
-            var res = connection.Spliter(JTableContext.Instance.ReporterSetting, JTableContext.Instance.Setting, JTableContext.Instance.DataState, modelMappings, datas);
+            var res = jtableCollection.Spliter(JTableContext.Instance.ReporterSetting, JTableContext.Instance.Setting, JTableContext.Instance.DataState, modelMappings, datas);
             UIElementCollection jTables = viewModel.JTables();
             for (int i = 0; i < jTables.Count; i++)
             {
@@ -449,8 +448,7 @@ System.Windows.MessageBoxImage.Asterisk);
             }
             if (setting_jbdbyy.Instance.Havesetting_jbdbyyFile && modelComparedSetting != null && !string.IsNullOrEmpty(modelComparedSetting.LastDataBase) && modelComparedSetting.LastDataBase != "无上年账套")
             {
-                DataSet data = null;
-                data = setting_jbdbyy.Instance.GetLastSql(ds.Tables[0].TableName, JTableContext.Instance.Setting.DWDM,
+                DataSet data = setting_jbdbyy.Instance.GetLastSql(ds.Tables[0].TableName, JTableContext.Instance.Setting.DWDM,
                 JTableContext.Instance.Setting.XXLBDM, modelComparedSetting);
                 if (data != null)
                 {
@@ -550,7 +548,7 @@ System.Windows.MessageBoxImage.Asterisk);
         #region AllZero
         bool ValidateAllZero()
         {
-            bool flag = true;
+            bool allZero = true;
             UIElementCollection jTables = viewModel.JTables();
             for (int i = 0; i < jTables.Count; i++)
             {
@@ -559,16 +557,16 @@ System.Windows.MessageBoxImage.Asterisk);
                 {
                     if (jTable is JTable)
                     {
-                        flag = flag && ((JTable)jTable).IsAllZero;
+                        allZero = allZero && ((JTable)jTable).IsAllZero;
                     }
                     else if (jTable is JTableSpliter)
                     {
-                        UIElementCollection jTables1 = ((JTableSpliter)jTable).AchieveJTables();
-                        for (int j = 0; j < jTables1.Count; j++)
+                        UIElementCollection splitTables = ((JTableSpliter)jTable).AchieveJTables();
+                        for (int j = 0; j < splitTables.Count; j++)
                         {
-                            if (jTables1[j] is JTable)
+                            if (splitTables[j] is JTable)
                             {
-                                flag = flag && ((JTable)jTables1[j]).IsAllZero;
+                                allZero = allZero && ((JTable)splitTables[j]).IsAllZero;
                             }
                         }
                     }
@@ -578,7 +576,7 @@ System.Windows.MessageBoxImage.Asterisk);
                     return false;
                 }
             }
-            return flag;
+            return allZero;
         }
         #endregion
     }

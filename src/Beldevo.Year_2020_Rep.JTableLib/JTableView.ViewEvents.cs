@@ -129,14 +129,14 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         viewModel.SelectedSettingItem = item.TagParent as JTableSettingItem;
                         if (item.Tag != null && item.Tag is JTableSettingItem)
                         {
-                            var array = viewModel.JTables();
-                            for (int i = 0; i < array.Count; i++)
+                            var jtables = viewModel.JTables();
+                            for (int i = 0; i < jtables.Count; i++)
                             {
-                                if (array[i] is IJTableBase)
+                                if (jtables[i] is IJTableBase)
                                 {
-                                    if ((array[i] as IJTableBase).Setting == viewModel.SelectedSettingItem && array[i] is JTableSpliter)
+                                    if ((jtables[i] as IJTableBase).Setting == viewModel.SelectedSettingItem && jtables[i] is JTableSpliter)
                                     {
-                                        (array[i] as JTableSpliter).Switch(item.Tag as JTableSettingItem);
+                                        (jtables[i] as JTableSpliter).Switch(item.Tag as JTableSettingItem);
                                         break;
                                     }
                                 }
@@ -146,14 +146,14 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     else if (item.Tag != null && item.Tag is JTableSettingItem)
                     {
                         viewModel.SelectedSettingItem = item.Tag as JTableSettingItem;
-                        var array = viewModel.JTables();
-                        for (int i = 0; i < array.Count; i++)
+                        var jtables = viewModel.JTables();
+                        for (int i = 0; i < jtables.Count; i++)
                         {
-                            if (array[i] is IJTableBase)
+                            if (jtables[i] is IJTableBase)
                             {
-                                if ((array[i] as IJTableBase).Setting == viewModel.SelectedSettingItem && array[i] is JTableSpliter)
+                                if ((jtables[i] as IJTableBase).Setting == viewModel.SelectedSettingItem && jtables[i] is JTableSpliter)
                                 {
-                                    (array[i] as JTableSpliter).Switch(item.Tag as JTableSettingItem);
+                                    (jtables[i] as JTableSpliter).Switch(item.Tag as JTableSettingItem);
                                     break;
                                 }
                             }
@@ -233,9 +233,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 }
                 else
                 {
-                    bool k = IsCellReadOnly(e.Setting, e.Item.DataColumnName);
-                    viewModel.CellProperty = k ? "只读" : "读写";
-                    viewModel.CellPropertyFontGround = k ? JTableViewViewModel.CellPropertyFontGroundRed : JTableViewViewModel.CellPropertyFontGroundBlack;
+                    bool isReadOnly = IsCellReadOnly(e.Setting, e.Item.DataColumnName);
+                    viewModel.CellProperty = isReadOnly ? "只读" : "读写";
+                    viewModel.CellPropertyFontGround = isReadOnly ? JTableViewViewModel.CellPropertyFontGroundRed : JTableViewViewModel.CellPropertyFontGroundBlack;
                 }
                 ShowCellToolTip(e.Row, e.Column);
 
@@ -315,8 +315,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             JTable table = viewModel.SelectedJTable;
             if (table != null && table.Setting != null)
             {
-                Regex regGJCF = new Regex("[X]$");
-                if (regGJCF.IsMatch(table.Setting.DWDM.Trim()))
+                Regex virtualSchoolPattern = new Regex("[X]$");
+                if (virtualSchoolPattern.IsMatch(table.Setting.DWDM.Trim()))
                 {
                     MessageBox.Show(Application.Current.MainWindow, "虚设学校，不能导入决算数据!", "提示", MessageBoxButton.OK);
                     return;
@@ -327,7 +327,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
 
             confirmDialog.Owner = Application.Current.MainWindow;
             confirmDialog.RadioButtonCheckedHanlder += confirmDialog_RadioButtonCheckedHanlder;
-            this.isSigleData = confirmDialog.IsSigle;
+            this.isStandalone = confirmDialog.IsSigle;
             if (confirmDialog.ShowDialog().Value)
             {
                 OpenFileDialog dialog = new OpenFileDialog();
@@ -346,8 +346,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         }
                         else if (item is JTableSpliter)
                         {
-                            JTableSpliter js = item as JTableSpliter;
-                            foreach (var jtable in js.AchieveJTables())
+                            JTableSpliter spliter = item as JTableSpliter;
+                            foreach (var jtable in spliter.AchieveJTables())
                             {
                                 jtables.Add(jtable as JTable);
                             }
@@ -372,7 +372,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                             }
 
                             JSDRLine.Instance.IsGX = _IsGx;
-                            JSDRLine.Instance.IsNetworkVersion = !isSigleData;
+                            JSDRLine.Instance.IsNetworkVersion = !isStandalone;
                             JSDRLine.Instance.InitialDataFromJs(js);
                             if (_IsGx)
                             {
@@ -399,13 +399,13 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     }
                     catch (IOException ex)
                     {
-                        isSigleData = true;
+                        isStandalone = true;
                         MessageBox.Show("打开文件失败.\n" + ex.Message);
                     }
                     catch (Exception ex)
                     {
                         log.Error(ex.Message);
-                        isSigleData = true;
+                        isStandalone = true;
                         MessageBox.Show("决算导入文件不匹配!");
                     }
                     finally
@@ -422,9 +422,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             }
         }
 
-        private void confirmDialog_RadioButtonCheckedHanlder(bool obj)
+        private void confirmDialog_RadioButtonCheckedHanlder(bool standalone)
         {
-            isSigleData = obj;
+            isStandalone = standalone;
         }
 
         private void jtableSpliter_OnGCJFDeleteHandler(object sender, GJCFDeleteEventArgs e)
@@ -456,10 +456,10 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             {
                 for (int i = 0; i < viewModel.SelectedJTable.Mapping.Items.Count; i++)
                 {
-                    ModelJTableMappingItem iterator = viewModel.SelectedJTable.Mapping.Items[i];
-                    if (iterator.OrgPosition != null && iterator.OrgPosition[1] == 1)
+                    ModelJTableMappingItem mappingItem = viewModel.SelectedJTable.Mapping.Items[i];
+                    if (mappingItem.OrgPosition != null && mappingItem.OrgPosition[1] == 1)
                     {
-                        backFormula.Add(iterator.OrgPos, viewModel.SelectedJTable.ActiveSheet.Cells[iterator.ExcelPosition[0], iterator.ExcelPosition[1]].Formula);
+                        backFormula.Add(mappingItem.OrgPos, viewModel.SelectedJTable.ActiveSheet.Cells[mappingItem.ExcelPosition[0], mappingItem.ExcelPosition[1]].Formula);
                     }
                 }
 
@@ -514,10 +514,10 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 }
                 else if (item is JTableSpliter)
                 {
-                    var array = (item as JTableSpliter).AchieveJTables();
-                    foreach (var obj in array)
+                    var splitTables = (item as JTableSpliter).AchieveJTables();
+                    foreach (var splitTable in splitTables)
                     {
-                        JTable table = obj as JTable;
+                        JTable table = splitTable as JTable;
                         table.IsDirty = false;
                     }
                 }
@@ -559,10 +559,10 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 }
                 else if (item is JTableSpliter)
                 {
-                    var array = (item as JTableSpliter).AchieveJTables();
-                    foreach (var obj in array)
+                    var splitTables = (item as JTableSpliter).AchieveJTables();
+                    foreach (var splitTable in splitTables)
                     {
-                        JTable table = obj as JTable;
+                        JTable table = splitTable as JTable;
                         if (table.IsDirty)
                         {
                             MessageBoxResult dr = MessageBox.Show("数据有更改，是否临时保存？", "临时保存", MessageBoxButton.YesNo);
@@ -609,8 +609,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     DWDM = setting.DWDM,
                     DQDM = setting.DQDM,
                     DWOption = (sbyte)viewModel.AccountTypeOption,
-                    DataValid = (sbyte)0,
-                    State = (sbyte)1,
+                    DataValid = 0,
+                    State = (sbyte)FileState.Mid,
                     NullDescription = string.Empty,
                     UpdateTime = DateTime.Now,
                     Version = UserContext.Instance.Version
@@ -624,11 +624,11 @@ namespace Beldevo.Year_2020_Rep.JTableLib
 
             //后台填报
             if (BackGroundMode)
-                JTableContext.Instance.DataState.ZXXCFMode = (sbyte)1;
+                JTableContext.Instance.DataState.ZXXCFMode = (sbyte)ZXXCFMODEEnum.XX;
 
-            var modelItems = connection.Get(JTableContext.Instance.ReporterSetting, setting, JTableContext.Instance.DataState);
+            var modelItems = jtableCollection.Get(JTableContext.Instance.ReporterSetting, setting, JTableContext.Instance.DataState);
             viewModel.DataState = JTableContext.Instance.DataState;
-            if (viewModel.DataState.ZXXCFMode == 2)
+            if (viewModel.DataState.ZXXCFMode == (sbyte)ZXXCFMODEEnum.ZXX)
             {
                 IsJsdrEnable = false;
             }
@@ -644,7 +644,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
         {
             try
             {
-                viewModel.DataState.State = 1;
+                viewModel.DataState.State = (sbyte)FileState.Mid;
                 viewModel.DataState.DataValid = 0;
                 DataSet result = viewModel.AchieveDataSet();
                 return Save(result);

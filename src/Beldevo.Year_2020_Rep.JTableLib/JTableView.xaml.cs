@@ -200,10 +200,10 @@ namespace Beldevo.Year_2020_Rep.JTableLib
         #endregion
 
         #region 保存正在查看单位数据的参数，并转换到单位，任务变更及单位变更都要更改该参数
-        private bool isSigleData = true;
+        private bool isStandalone = true;
         #endregion
 
-        private IJTableCollection connection;
+        private IJTableCollection jtableCollection;
 
         private JTableReporterFloating ReporterFloating;
 
@@ -227,7 +227,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
 
             this.DataContext = viewModel;
 
-            connection = new JTableCollection();
+            jtableCollection = new JTableCollection();
 
             JTableContext.Instance.OnReporterInfoWillChangeHandler += Instance_OnReporterInfoWillChangeHandler;
         }
