@@ -22,8 +22,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
     {
         public bool VaildateJTableLogic()
         {
-            bool b = true;
-            JTableSettingItem item = null;
+            bool allSplit = true;
+            JTableSettingItem unsplitSetting = null;
             var jts = viewModel.JTableFindAll((itor) =>
             {
                 return itor is JTableSpliter
@@ -36,14 +36,14 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 var spliter = jts[k] as JTableSpliter;
                 if (spliter.Settings.Count < 2)
                 {
-                    item = spliter.Setting;
-                    b = false;
+                    unsplitSetting = spliter.Setting;
+                    allSplit = false;
                     break;
                 }
             }
-            if (!b)
+            if (!allSplit)
             {
-                MessageBox.Show(string.Format("{0}中的非同级财政补助收入>0，需要点击“非同级拆分”按钮填报非同级财政补助收入、支出的明细情况。", item.Name));
+                MessageBox.Show(string.Format("{0}中的非同级财政补助收入>0，需要点击“非同级拆分”按钮填报非同级财政补助收入、支出的明细情况。", unsplitSetting.Name));
                 return false;
             }
 
@@ -55,20 +55,20 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             for (int j = 0; j < spliters.Count; j++)
             {
                 var spliter = spliters[j] as JTableSpliter;
-                foreach (var item2 in spliter.Settings)
+                foreach (var splitSetting in spliter.Settings)
                 {
-                    if (item2.gjcf >= 2)
+                    if (splitSetting.gjcf >= 2)
                     {
                         var temp = errors.Find((itor) =>
                         {
-                            return itor.Key4 == item2.zxxcfxxlb
-                            && itor.Key1 == item2.SourceDQDM
-                            && itor.Key2 == item2.SourceLSGXDM
-                            && itor.Key3 != item2.Sign;
+                            return itor.Key4 == splitSetting.zxxcfxxlb
+                            && itor.Key1 == splitSetting.SourceDQDM
+                            && itor.Key2 == splitSetting.SourceLSGXDM
+                            && itor.Key3 != splitSetting.Sign;
                         });
                         if (temp == null)
                         {
-                            errors.Add(new GenericKV<string, short, string, int, string>(item2.SourceDQDM, item2.SourceLSGXDM, item2.Sign, item2.zxxcfxxlb, item2.Name));
+                            errors.Add(new GenericKV<string, short, string, int, string>(splitSetting.SourceDQDM, splitSetting.SourceLSGXDM, splitSetting.Sign, splitSetting.zxxcfxxlb, splitSetting.Name));
                         }
                         else
                         {
@@ -173,16 +173,16 @@ namespace Beldevo.Year_2020_Rep.JTableLib
         void CheckRepeat(DataSet dataset)
         {
             bool repeat = false;
-            foreach (DataTable item in dataset.Tables)
+            foreach (DataTable table in dataset.Tables)
             {
-                var ds = new List<string[]>();
-                for (int j = 0; j < item.Rows.Count; j++)
+                var seenKeys = new List<string[]>();
+                for (int j = 0; j < table.Rows.Count; j++)
                 {
-                    var dwdm = item.Rows[j].Get<string>("dwdm");
-                    var gjcf = item.Rows[j].Get<string>("gjcf");
-                    var zxxcfxxlb = item.Rows[j].Get<string>("zxxcfxxlb");
-                    var reserved = item.Rows[j].Get<string>("reserved");
-                    if (ds.Exists((itor) =>
+                    var dwdm = table.Rows[j].Get<string>("dwdm");
+                    var gjcf = table.Rows[j].Get<string>("gjcf");
+                    var zxxcfxxlb = table.Rows[j].Get<string>("zxxcfxxlb");
+                    var reserved = table.Rows[j].Get<string>("reserved");
+                    if (seenKeys.Exists((itor) =>
                     {
                         return String.Compare(itor[0], dwdm, true) == 0
                         && String.Compare(itor[1], gjcf, true) == 0
@@ -195,7 +195,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     }
                     else
                     {
-                        ds.Add(new string[] { dwdm, gjcf, zxxcfxxlb, reserved });
+                        seenKeys.Add(new string[] { dwdm, gjcf, zxxcfxxlb, reserved });
                     }
                 }
             }
@@ -263,31 +263,31 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 {
                     foreach (var item in calculates)
                     {
-                        bool containsParamter = false;
+                        bool containsParameter = false;
                         for (int j = 0; j < item.Rule.Parameters.Count; j++)
                         {
                             var param = item.Rule.Parameters[j];
                             if (String.Compare(param.Table, e.Setting.DataTableName, true) == 0 && String.Compare(param.Cell, e.Item.DataColumnName, true) == 0)
                             {
-                                containsParamter = true;
+                                containsParameter = true;
                                 break;
                             }
                         }
-                        if (containsParamter)
+                        if (containsParameter)
                         {
                             var dic = new Dictionary<string, string>();
                             dic.Add("lsgxdm", string.Format("\"{0}\"", JTableContext.Instance.Setting.LSGXDM.ToString()));
                             for (int j = 0; j < item.Rule.Parameters.Count; j++)
                             {
                                 ModelRuleParameter param = item.Rule.Parameters[j];
-                                double val = 0L;
-                                var itor = sameZXXCFXXLBJTables.Find((itor2) =>
+                                double val = 0;
+                                var paramTable = sameZXXCFXXLBJTables.Find((itor2) =>
                                 {
                                     return String.Compare(param.Table, itor2.Setting.DataTableName, true) == 0;
                                 });
-                                if (itor != null)
+                                if (paramTable != null)
                                 {
-                                    var obj = itor.GetValue(param.Table, param.Cell);
+                                    var obj = paramTable.GetValue(param.Table, param.Cell);
                                     if (obj != null && obj != DBNull.Value)
                                     {
                                         if (e.Item.Rate > 0)
@@ -308,18 +308,18 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                             if (expression != null)
                             {
                                 var res = ruleParser.Execute(expression);
-                                double d = 0;
+                                double calculated = 0;
                                 if (res != null)
                                 {
                                     double data = 0;
-                                    bool f = Double.TryParse(res.ToString(), out data);
-                                    d = Math.Round(data, 2, MidpointRounding.AwayFromZero);
+                                    Double.TryParse(res.ToString(), out data);
+                                    calculated = Math.Round(data, 2, MidpointRounding.AwayFromZero);
                                 }
                                 var toTableItor = sameZXXCFXXLBJTables.Find((itor) => { return itor.Setting.DataTableName == item.ValueToTable; });
                                 if (toTableItor != null && !toTableItor.Setting.ReadOnly)
                                 {
                                     toTableItor.Setting.IsDataCopy = true;
-                                    toTableItor.SetValue(item.ValueToTable, item.ValueToCell, d);
+                                    toTableItor.SetValue(item.ValueToTable, item.ValueToCell, calculated);
                                     toTableItor.Setting.IsDataCopy = false;
                                 }
                             }
@@ -340,30 +340,30 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     for (int i = 0; i < triggers.Count; i++)
                     {
                         trigger = triggers[i];
-                        bool containsParamter = false;
+                        bool containsParameter = false;
                         for (int j = 0; j < trigger.Rule.Parameters.Count; j++)
                         {
                             var param = trigger.Rule.Parameters[j];
                             if (String.Compare(param.Table, e.Setting.DataTableName, true) == 0 && String.Compare(param.Cell, e.Item.DataColumnName, true) == 0)
                             {
-                                containsParamter = true;
+                                containsParameter = true;
                                 break;
                             }
                         }
-                        if (containsParamter)
+                        if (containsParameter)
                         {
                             var dic = new Dictionary<string, string>();
                             for (int j = 0; j < trigger.Rule.Parameters.Count; j++)
                             {
                                 ModelRuleParameter param = trigger.Rule.Parameters[j];
                                 double val = 0;
-                                var itor = sameZXXCFXXLBJTables.Find((itor2) =>
+                                var paramTable = sameZXXCFXXLBJTables.Find((itor2) =>
                                 {
                                     return String.Compare(param.Table, itor2.Setting.DataTableName, true) == 0;
                                 });
-                                if (itor != null)
+                                if (paramTable != null)
                                 {
-                                    var obj = itor.GetValue(param.Table, param.Cell);
+                                    var obj = paramTable.GetValue(param.Table, param.Cell);
                                     if (obj != null && obj != DBNull.Value)
                                     {
                                         if (e.Item.Rate > 0)
@@ -382,12 +382,12 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                             ((ComputeExpression)ruleParser).SetParameters(dic);
                             RulesEngine.Expression expression = ruleParser.Compile(trigger.Rule.Formula);
                             var res = ruleParser.Execute(expression);
-                            bool d = false;
+                            bool triggered = false;
                             if (res != null)
                             {
-                                Boolean.TryParse(res.ToString(), out d);
+                                Boolean.TryParse(res.ToString(), out triggered);
                             }
-                            this.OnTriggerRaised(e, trigger.Action, d);
+                            this.OnTriggerRaised(e, trigger.Action, triggered);
                         }
                     }
                 }

@@ -18,7 +18,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
     /// </summary>
     public partial class JTableView
     {
-        private string TooltipStrAddWarp(string str)
+        private string TooltipStrAddWrap(string str)
         {
             if (string.IsNullOrEmpty(str))
             {
@@ -58,9 +58,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 IJTableBase ijtableBase = IJTableBaseList[i];
                 if (ijtableBase is JTableSpliter)
                 {
-                    JTableSpliter JTableSpliter = ijtableBase as JTableSpliter;
-                    JTableSpliter.OnJTableSettingItemChangedHandler -= viewModel_OnJTableSettingItemChangedHandler;
-                    JTableSpliter.OnGCJFDeleteHandler -= jtableSpliter_OnGCJFDeleteHandler;
+                    JTableSpliter spliter = ijtableBase as JTableSpliter;
+                    spliter.OnJTableSettingItemChangedHandler -= viewModel_OnJTableSettingItemChangedHandler;
+                    spliter.OnGCJFDeleteHandler -= jtableSpliter_OnGCJFDeleteHandler;
                 }
                 ijtableBase.JTableCellValueChangedHandler -= ChildrenJTableCellValueChangedHandler;
                 if (ijtableBase is JTable)
@@ -178,8 +178,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 else
                 {
                     JTableSpliter jtableSpliter = jtableBase as JTableSpliter;
-                    UIElementCollection jTables = jtableSpliter.AchieveJTables();
-                    foreach (var item in jTables)
+                    UIElementCollection splitTables = jtableSpliter.AchieveJTables();
+                    foreach (var item in splitTables)
                     {
                         var singlejtableBase = item as IJTableBase;
                         var streams = singlejtableBase.AchieveExcel();
@@ -305,8 +305,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 else
                 {
                     JTableSpliter jtableSpliter = jtableBase as JTableSpliter;
-                    UIElementCollection jTables = jtableSpliter.AchieveJTables();
-                    foreach (var item in jTables)
+                    UIElementCollection splitTables = jtableSpliter.AchieveJTables();
+                    foreach (var item in splitTables)
                     {
                         var singlejtableBase = item as IJTableBase;
                         var streams = singlejtableBase.AchieveExcel();

@@ -31,10 +31,10 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     JTableSpliter spliter = viewModel.JTables()[i] as JTableSpliter;
 
                     ObservableCollection<JTableSettingItem> settings = spliter.Settings;
-                    List<JTableSettingItem> clone_settings = settings.FindAll(item => item.SourceDQDM == oldsourcedqdm && item.SourceLSGXDM == oldsourcelsgxdm);
-                    foreach (var srt in clone_settings)
+                    List<JTableSettingItem> matchingSettings = settings.FindAll(item => item.SourceDQDM == oldsourcedqdm && item.SourceLSGXDM == oldsourcelsgxdm);
+                    foreach (var matchingSetting in matchingSettings)
                     {
-                        srt.BZSM = bzsm;
+                        matchingSetting.BZSM = bzsm;
                     }
                 }
             }
@@ -75,8 +75,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                                 t.SourceDQMC = sourcedqmc;
                                 t.SourceLSGXDM = sourcelsgxdm;
                                 t.SourceLSGXMC = sourcelsgxmc;
-                                string e = t.Name2.Remove(t.Name2.LastIndexOf(string.Format("-{0}-{1}", oldsourcedqdm, oldsourcelsgxdm)));
-                                t.Name2 = string.Format("{0}-{1}-{2}", e, sourcedqdm, sourcelsgxdm);
+                                string namePrefix = t.Name2.Remove(t.Name2.LastIndexOf(string.Format("-{0}-{1}", oldsourcedqdm, oldsourcelsgxdm)));
+                                t.Name2 = string.Format("{0}-{1}-{2}", namePrefix, sourcedqdm, sourcelsgxdm);
                             }
                         }
                         spliter.RerenderDataToView();
@@ -168,8 +168,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                                         t.SourceDQMC = sourcedqmc;
                                         t.SourceLSGXDM = sourcelsgxdm;
                                         t.SourceLSGXMC = sourcelsgxmc;
-                                        string e = t.Name2.Remove(t.Name2.LastIndexOf(string.Format("-{0}-{1}", oldsourcedqdm, oldsourcelsgxdm)));
-                                        t.Name2 = string.Format("{0}-{1}-{2}", e, sourcedqdm, sourcelsgxdm);
+                                        string namePrefix = t.Name2.Remove(t.Name2.LastIndexOf(string.Format("-{0}-{1}", oldsourcedqdm, oldsourcelsgxdm)));
+                                        t.Name2 = string.Format("{0}-{1}-{2}", namePrefix, sourcedqdm, sourcelsgxdm);
                                     }
                                 }
                                 spliter.RerenderDataToView();
@@ -198,8 +198,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                                     t.SourceDQMC = sourcedqmc;
                                     t.SourceLSGXDM = sourcelsgxdm;
                                     t.SourceLSGXMC = sourcelsgxmc;
-                                    string e = t.Name2.Remove(t.Name2.LastIndexOf(string.Format("-{0}-{1}", oldsourcedqdm, oldsourcelsgxdm)));
-                                    t.Name2 = string.Format("{0}-{1}-{2}", e, sourcedqdm, sourcelsgxdm);
+                                    string namePrefix = t.Name2.Remove(t.Name2.LastIndexOf(string.Format("-{0}-{1}", oldsourcedqdm, oldsourcelsgxdm)));
+                                    t.Name2 = string.Format("{0}-{1}-{2}", namePrefix, sourcedqdm, sourcelsgxdm);
                                 }
                             }
                             spliter.RerenderDataToView();
@@ -304,7 +304,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         {
                             JTableSpliter spliter = uiele[i] as JTableSpliter;
                             if (spliter.Setting.zxxcfxxlb == JTableContext.Instance.Setting.XXLBDM)
-                                (uiele[i] as JTableSpliter).CreateGJCF(sourcedqdm, sourcedqmc, sourcelsgxdm, sourcelsgxmc, (short)gjcfid, bzsm);
+                                spliter.CreateGJCF(sourcedqdm, sourcedqmc, sourcelsgxdm, sourcelsgxmc, (short)gjcfid, bzsm);
                         }
                     }
                 }
@@ -329,9 +329,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     JTableSpliter spliter = viewModel.JTables()[i] as JTableSpliter;
 
                     ObservableCollection<JTableSettingItem> settings = spliter.Settings;
-                    List<JTableSettingItem> clone_settings = settings.FindAll(item => item.SourceDQDM == sourcedqdm && item.SourceLSGXDM == sourcelsgxdm);
+                    List<JTableSettingItem> matchingSettings = settings.FindAll(item => item.SourceDQDM == sourcedqdm && item.SourceLSGXDM == sourcelsgxdm);
 
-                    foreach (var t in clone_settings)
+                    foreach (var t in matchingSettings)
                     {
                         t.BZSM = bzsm;
                     }
@@ -415,8 +415,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             for (int i = 0; i < uiele.Count; i++)
             {
                 IJTableBase table = uiele[i] as IJTableBase;
-                DataTable[] tabletite = viewModel.AchieveItems(tables, table.Setting);
-                table.ShowData(tabletite);
+                DataTable[] tableData = viewModel.AchieveItems(tables, table.Setting);
+                table.ShowData(tableData);
             }
             //加载的时候自动选中第一个表
             viewModel.SelectedSettingItem = viewModel.Items[0];
@@ -443,10 +443,10 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             {
                 (uiele[i] as IJTableBase).Mark(vaildtip.ZXXCFXXLB, vaildtip.GJCF, (short)vaildtip.Reserved, cells);
             }
-            string[] ele = cells[0].Split(new char[] { '.', '。' }, StringSplitOptions.RemoveEmptyEntries);
-            if (ele != null && ele.Length > 0)
+            string[] cellParts = cells[0].Split(new char[] { '.', '。' }, StringSplitOptions.RemoveEmptyEntries);
+            if (cellParts != null && cellParts.Length > 0)
             {
-                string tablename = ele[0];
+                string tablename = cellParts[0];
                 for (int i = 0; i < uiele.Count; i++)
                 {
                     if (uiele[i] is JTable)

@@ -93,7 +93,6 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 var children = viewModel.JTables();
                 for (int indexJTableSetting = baseIndex + 1; !bShow && indexJTableSetting < viewModel.Items.Count; indexJTableSetting++)
                 {
-                    var itemJTableSetting = viewModel.Items[indexJTableSetting];
                     var child = children[indexJTableSetting];
                     if (child is JTable)
                     {
@@ -125,7 +124,6 @@ namespace Beldevo.Year_2020_Rep.JTableLib
 
                 for (int indexJTableSetting = 0; !bShow && indexJTableSetting <= baseIndex; indexJTableSetting++)
                 {
-                    var itemJTableSetting = viewModel.Items[indexJTableSetting];
                     var child = children[indexJTableSetting];
                     if (child is JTable)
                     {
@@ -175,21 +173,21 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         var sourcelsgxdm = ds.Tables[gjcfItem.DataTableName].Rows[index].Get<Int16>("sourcelsgxdm");
                         if (viewModel.GJCFXXLBS.Contains(zxxcfxxlb))
                         {
-                            var exit = combinedCFStandardItemies.Find(
+                            var existing = combinedCFStandardItemies.Find(
                             itor =>
                             {
                                 return itor.Key1 == zxxcfxxlb && itor.Key2 == sourcedqdm && itor.Key3 == sourcelsgxdm
                                 && itor.Key4 != gjcfItem.Sign;
                             }
                             );
-                            if (exit == null)
+                            if (existing == null)
                                 combinedCFStandardItemies.Add(
                                     new GenericKV<Int16, string, Int16, string>
                                     (zxxcfxxlb, sourcedqdm, sourcelsgxdm, gjcfItem.Sign)
                                     );
                             else
                             {
-                                combinedCFStandardItemies.Remove(exit);
+                                combinedCFStandardItemies.Remove(existing);
                             }
                             
                         }
@@ -221,21 +219,21 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         var zxxcfxxlb = ds.Tables[gjcfItem.DataTableName].Rows[index].Get<Int16>("zxxcfxxlb");
                         var sourcedqdm = ds.Tables[gjcfItem.DataTableName].Rows[index].Get<string>("sourcedqdm");
                         var sourcelsgxdm = ds.Tables[gjcfItem.DataTableName].Rows[index].Get<Int16>("sourcelsgxdm");
-                        var exit = combinedCFStandardItemies.Find(
+                        var existing = combinedCFStandardItemies.Find(
                         itor =>
                         {
                             return itor.Key1 == zxxcfxxlb && itor.Key2 == sourcedqdm && itor.Key3 == sourcelsgxdm
                             && itor.Key4 != gjcfItem.Sign;
                         }
                         );
-                        if (exit == null)
+                        if (existing == null)
                             combinedCFStandardItemies.Add(
                                 new GenericKV<Int16, string, Int16, string>
                                 (zxxcfxxlb, sourcedqdm, sourcelsgxdm, gjcfItem.Sign)
                                 );
                         else
                         {
-                            combinedCFStandardItemies.Remove(exit);
+                            combinedCFStandardItemies.Remove(existing);
                         }
                     }
                 }

@@ -300,7 +300,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             if (string.IsNullOrWhiteSpace(tooltipStr))
                 return;
 
-            CellToolTip.Content = TooltipStrAddWarp(tooltipStr);
+            CellToolTip.Content = TooltipStrAddWrap(tooltipStr);
             double widthOffset = 0;
             column = JTableSettingHelper.Instance.GetTooltipShowColumn(jtable.Setting.Sign, row, column);
             int startColumn = jtable.View.GetViewportLeftColumn(0);

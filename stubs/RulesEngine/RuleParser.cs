@@ -1,5 +1,5 @@
 // Stand-in for the in-house RulesEngine (RuleParser / ComputeExpression / Expression) used by
-// JTableLib/Var/JTableView.xaml.cs for calculate rules and trigger conditions. Evaluation is handed to NCalc.
+// JTableView.CellRules.cs for calculate rules and trigger conditions. Evaluation is handed to NCalc.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
