@@ -49,7 +49,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             JTableContext.Instance.Year = 2020;
             Mappings = ReporterConfigratrue.ReadAllMapping(JTableContext.Instance.JTableXMLFolder()).ToObservableCollection();
 
-            jTable4Rules.OnCellDoubleClickSelectedHandler += new Action<object, ModelJTableMappingItem>(jTable4Rules_OnCellSelectedHandler);
+            jTable4Rules.OnCellDoubleClickSelectedHandler += new Action<object, ModelJTableMappingItem>(jTable4Rules_OnCellDoubleClickSelectedHandler);
             jTable4Rules.OnCellClickSelectedHandler += new Action<object, ModelJTableMappingItem>(jTable4Rules_OnCellClickSelectedHandler);
         }
 
@@ -58,7 +58,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             MessageBox.Show(string.Format("单击选中[{0}]-数据字段名:{1}", arg2.OrgPos, arg2.DataColumnName));
         }
 
-        void jTable4Rules_OnCellSelectedHandler(object arg1, ModelJTableMappingItem arg2)
+        void jTable4Rules_OnCellDoubleClickSelectedHandler(object arg1, ModelJTableMappingItem arg2)
         {
             MessageBox.Show(string.Format("双击选中[{0}]-数据字段名:{1}", arg2.OrgPos, arg2.DataColumnName));
         }

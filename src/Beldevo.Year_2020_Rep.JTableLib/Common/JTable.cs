@@ -100,11 +100,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
             do
             {
                 noneOutOfIntRange = false;
-                var enumerator = this.DataColumnNameToCellDic.GetEnumerator();
                 //重新刷新
-                while (enumerator.MoveNext())
+                foreach (var item in this.DataColumnNameToCellDic)
                 {
-                    var item = enumerator.Current;
                     if (item.Value.Item.IsDataCell && item.Value.Item.DataOption != ReadWriteOptions.ReadFormula && item.Value.TResult != null)
                     {
                         object ValueObject = item.Value.TResult.Value;
@@ -112,24 +110,24 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                         if (ValueObject != null && ValueObject != System.DBNull.Value)
                         {
                             //在申报的时候，所有数值都没有小数
-                            double valueValue = 0;
-                            if (double.TryParse(ValueObject.ToString(), out valueValue))
+                            double number = 0;
+                            if (double.TryParse(ValueObject.ToString(), out number))
                             {
                                 //激活数值自动转换功能 by Rate
                                 if (item.Value.Item.Rate > 0)
                                 {
-                                    valueValue = valueValue * item.Value.Item.Rate;
+                                    number = number * item.Value.Item.Rate;
                                 }
                                 else
                                 {
-                                    valueValue = Convert.ToDouble(ValueObject);
+                                    number = Convert.ToDouble(ValueObject);
                                 }
                             }
                             else
                             {
                                 log.Error(string.Format(" {0} [{1}]输入或粘贴的数值[{2}]不正确", item.Value.Item.Title, item.Value.Item.OrgPos, item.Value.TResult.Value));
                             }
-                            string value = valueValue.ToString("F0").Trim();
+                            string value = number.ToString("F0").Trim();
                             if (!ValueLongRegex.IsMatch(value))
                             {
                                 if((tempData.TableName =="j1_7"||tempData.TableName=="j2_6")&&(item.Value.Item.DataColumnName=="j_nc_jzchj" || item.Value.Item.DataColumnName=="j_hj_jzchj" ))
@@ -324,7 +322,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
             var ret = true;
             if (Setting.zxxcfxxlb == ZXXCFXXLB && Setting.gjcf == GJCF && Setting.Reserved == Reserved)
             {
-                var rowIndex = 0;
+                var markedCount = 0;
                 foreach (var item in fieldCells)
                 {
                     string[] terms = item.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
@@ -342,14 +340,14 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                             {
                                 MarkedCell.Add(new Unity.GenericKV<GrapeCity.Windows.SpreadSheet.Data.Cell, Brush>(mapCl.TResult, mapCl.TResult.ActualBackground));
                                 mapCl.TResult.Background = new SolidColorBrush(Colors.Red);
-                                if (rowIndex == 0)
+                                if (markedCount == 0)
                                 {
                                     this.ActiveSheet.SetActiveCell(mapCl.TResult.Row.Index, mapCl.TResult.Column.Index);
                                     this.ShowRow(0, mapCl.TResult.Row.Index, VerticalPosition.Top);
                                     this.ShowColumn(0, mapCl.TResult.Column.Index, HorizontalPosition.Right);
                                     this.Invalidate();
                                 }
-                                rowIndex++;
+                                markedCount++;
                             }
                         }
                     }
@@ -384,7 +382,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                         {
                             continue;
                         }
-                        SetSpeadSheetCellValue(item, cellHide);
+                        SetSpreadSheetCellValue(item, cellHide);
                         break;
                     case ReadWriteOptions.Read:
                     case ReadWriteOptions.ReadFormula:
@@ -428,7 +426,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                             }
                         }
                         this.DataColumnNameToCellDic.Add(item.DataColumnName, new ModelMappingCell<GrapeCity.Windows.SpreadSheet.Data.Cell>(item, cell));
-                        SetSpeadSheetCellValue(item, cell);
+                        SetSpreadSheetCellValue(item, cell);
                         break;
 
                     case ReadWriteOptions.Write:
@@ -542,8 +540,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                                 && dr[Mapping.JGSCell] != System.DBNull.Value)
                             {
                                 int value = 0;
-                                string valueValue = dr[Mapping.JGSCell].ToString();
-                                if (int.TryParse(valueValue, out value))
+                                string jgsText = dr[Mapping.JGSCell].ToString();
+                                if (int.TryParse(jgsText, out value))
                                 {
                                     if (value > this.Setting.JGS)
                                     {
@@ -647,7 +645,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                 return false;
             }
             
-            const int lastColumn = 0;
+            const int firstColumn = 0;
             var lastRow = this.ActiveSheet.ActiveRowIndex;
             var column = this.ActiveSheet.ActiveColumnIndex;
             var row = lastRow;
@@ -669,7 +667,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                     column++;        
                 }
 
-                column = lastColumn;
+                column = firstColumn;
 
                 row++;
                 if (row == this.ActiveSheet.RowCount)
@@ -689,7 +687,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
             GrapeCity.Windows.SpreadSheet.Data.Cell cell = this.ActiveSheet.Cells[item.ExcelPosition[0], item.ExcelPosition[1]];
             if (cell.Background == null)
             {
-                cell.Background = (Brush)new SolidColorBrush(Color.FromArgb(255, 192, 192, 192));
+                cell.Background = new SolidColorBrush(Color.FromArgb(255, 192, 192, 192));
             }
             cell.Locked = true;
         }
@@ -701,12 +699,12 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
             List<int> threeTestLSGX = new List<int> { 11, 12, 21, 22 };
             List<int> threeTestXXLBDM = new List<int> { 413, 414, 61, 711, 712, 713, 714, 72 };
                       
-            if (Setting.Sign == "j1_2" && !threeTestLSGX.Contains((int)Setting.LSGXDM))
+            if (Setting.Sign == "j1_2" && !threeTestLSGX.Contains(Setting.LSGXDM))
             {
                 SetCellDisabled("j_bnsr_fczzxz");
             }
 
-            if (Setting.Sign == "j1_3" && !threeTestLSGX.Contains((int)Setting.LSGXDM))
+            if (Setting.Sign == "j1_3" && !threeTestLSGX.Contains(Setting.LSGXDM))
             {
                 SetCellDisabled("j_fczzxz_zj");
                 SetCellDisabled("j_fczzxz_syxjfzc");
@@ -821,21 +819,21 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
             }
             if (Setting.Sign == "j2_2")
             {
-                if (Setting.XXLBDM!=8 || !threeTestLSGX.Contains((int)Setting.LSGXDM))
+                if (Setting.XXLBDM!=8 || !threeTestLSGX.Contains(Setting.LSGXDM))
                 {
                     SetCellDisabled("j_bnsr_gbyeybyf");
                     SetCellDisabled("j_bnsr_gbyeyzsf");
                 }
-                if (!threeTestLSGX.Contains((int)Setting.LSGXDM)||
-                    (threeTestLSGX.Contains((int)Setting.LSGXDM)&&threeTestXXLBDM.Contains((int)Setting.XXLBDM)))
+                if (!threeTestLSGX.Contains(Setting.LSGXDM)||
+                    (threeTestLSGX.Contains(Setting.LSGXDM)&&threeTestXXLBDM.Contains(Setting.XXLBDM)))
                 {
                     SetCellDisabled("j_bnsr_fczzxz");
                 }
             }
             if (Setting.Sign == "j2_3")
             {
-                if (!threeTestLSGX.Contains((int)Setting.LSGXDM) ||
-                    (threeTestLSGX.Contains((int)Setting.LSGXDM) && threeTestXXLBDM.Contains((int)Setting.XXLBDM)))
+                if (!threeTestLSGX.Contains(Setting.LSGXDM) ||
+                    (threeTestLSGX.Contains(Setting.LSGXDM) && threeTestXXLBDM.Contains(Setting.XXLBDM)))
                 {
                     SetCellDisabled("j_fczzxz_zj");
                     SetCellDisabled("j_fczzxz_syxjfzc");
@@ -982,11 +980,11 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
 
         public bool IsJ1J2TableZero()
         {
-            double num = 0;
+            double total = 0;
             switch (this.Setting.DataTableName)
             {
                 case "j1_1":
-                    num = GetDoubleValue("j_sl_nczzjzg") + GetDoubleValue("j_sl_nmzzjzg")
+                    total = GetDoubleValue("j_sl_nczzjzg") + GetDoubleValue("j_sl_nmzzjzg")
                         + GetDoubleValue("j_sl_nmbzpyry") + GetDoubleValue("j_sl_nmltxry")
                         + GetDoubleValue("j_sl_ncxss") + GetDoubleValue("j_sl_nmxss")
                         + GetDoubleValue("j_sl_nmcqjzmj") + GetDoubleValue("j_sl_nmfcqjzmj")
@@ -997,41 +995,41 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                         + GetDoubleValue("j_sl_nmptgzkzxss");
                     break;
                 case "j1_2":
-                    num = GetDoubleValue("j_bnsr_zj") 
+                    total = GetDoubleValue("j_bnsr_zj") 
                         + GetDoubleValue("j_bnsr_ybggysjbjszjf") + GetDoubleValue("j_bnsr_bnsjsqxf")
                         + GetDoubleValue("j_bnsr_bnsjsqzsf") + GetDoubleValue("j_bnsr_bnsjsqpxf")
                         + GetDoubleValue("j_bnsr_bnsjgkk") + GetDoubleValue("j_bnsr_bnsjjsjzsr")
                         + GetDoubleValue("j_bnsr_ftjgbkyjgkyjf") + GetDoubleValue("j_bnsr_jyjjbncshdjf");
                     break;
                 case "j1_2f":
-                    num = GetDoubleValue("j_bnsr_zj");
+                    total = GetDoubleValue("j_bnsr_zj");
                     break;
                 case "j1_3":
-                    num = GetDoubleValue("j_hj_zj") + GetDoubleValue("j_hj_nmysjzjy")
+                    total = GetDoubleValue("j_hj_zj") + GetDoubleValue("j_hj_nmysjzjy")
                         + GetDoubleValue("j_hj_syxxmzc");
                     break;
                 case "j1_3f":
-                    num = GetDoubleValue("j_fczbz_zj") + GetDoubleValue("j_fczbz_nmysjzjy")
+                    total = GetDoubleValue("j_fczbz_zj") + GetDoubleValue("j_fczbz_nmysjzjy")
                         + GetDoubleValue("j_fczbz_syxxmzc");
                     break;
                 case "j1_4":
-                    num = GetDoubleValue("j_j_bnsr") + GetDoubleValue("j_j_bnzc")
+                    total = GetDoubleValue("j_j_bnsr") + GetDoubleValue("j_j_bnzc")
                         + GetDoubleValue("j_j_ljjzjy");
                     break;
                 case "j1_5":
-                    num = GetDoubleValue("j_hj_bnfy");
+                    total = GetDoubleValue("j_hj_bnfy");
                     break;
                 case "j1_6":
-                    num = GetDoubleValue("j_zj_zwzjly") + GetDoubleValue("j_zj_zwzjyt")
+                    total = GetDoubleValue("j_zj_zwzjly") + GetDoubleValue("j_zj_zwzjyt")
                         + GetDoubleValue("j_zj_bnhbfx");
                     break;
                 case "j1_7":
-                    num = GetDoubleValue("j_nc_zchj") + GetDoubleValue("j_nc_fzhj")
+                    total = GetDoubleValue("j_nc_zchj") + GetDoubleValue("j_nc_fzhj")
                         + GetDoubleValue("j_hj_zchj") + GetDoubleValue("j_hj_fzhj")
                         + GetDoubleValue("j_czzcz_zchj") + GetDoubleValue("j_ssje_zcsyhj");
                     break;
                 case "j1_8":
-                    num = GetDoubleValue("j_sl_zdmj") + GetDoubleValue("j_sl_xsjzmj")
+                    total = GetDoubleValue("j_sl_zdmj") + GetDoubleValue("j_sl_xsjzmj")
                                + GetDoubleValue("j_sl_wdwjymj") + GetDoubleValue("j_sl_xzmj")
                                + GetDoubleValue("j_sl_ts") + GetDoubleValue("j_sl_jsj")
                                + GetDoubleValue("j_sl_js") + GetDoubleValue("j_sl_xyzqc")
@@ -1039,7 +1037,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                                + GetDoubleValue("j_sl_zl");
                     break;
                 case "j2_1":
-                    num = GetDoubleValue("j_sl_nczzjzg") + GetDoubleValue("j_sl_nmzzjzg")
+                    total = GetDoubleValue("j_sl_nczzjzg") + GetDoubleValue("j_sl_nmzzjzg")
                         + GetDoubleValue("j_sl_nmbzwry") + GetDoubleValue("j_sl_nmltxry")
                         + GetDoubleValue("j_sl_ncxss") + GetDoubleValue("j_sl_ncsbjd")
                         + GetDoubleValue("j_sl_ncjsxs") + GetDoubleValue("j_sl_nmxss")
@@ -1052,7 +1050,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                         + GetDoubleValue("j_sl_fdqpxrs");
                     break;
                 case "j2_2":
-                    num = GetDoubleValue("j_bnsr_zj") + GetDoubleValue("j_bnsr_ybggysjbjszjf") 
+                    total = GetDoubleValue("j_bnsr_zj") + GetDoubleValue("j_bnsr_ybggysjbjszjf") 
                         + GetDoubleValue("j_bnsr_bnsjsqbjf") + GetDoubleValue("j_bnsr_bnsjsqzsf")
                         + GetDoubleValue("j_bnsr_bnsjgkk") + GetDoubleValue("j_bnsr_bnsjjsjz")
                         + GetDoubleValue("j_bnsr_czapgyjf") + GetDoubleValue("j_bnsr_czapsbjf")
@@ -1060,29 +1058,29 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                         + GetDoubleValue("j_bnsr_jyjjbncshdjf");
                     break;
                 case "j2_2f":
-                    num = GetDoubleValue("j_bnsr_zj");
+                    total = GetDoubleValue("j_bnsr_zj");
                     break;
                 case "j2_3":
-                    num = GetDoubleValue("j_hj_zj") + GetDoubleValue("j_hj_nmysjzjy")
+                    total = GetDoubleValue("j_hj_zj") + GetDoubleValue("j_hj_nmysjzjy")
                         + GetDoubleValue("j_hj_syxxmzc");
                     break;
                 case "j2_3f":
-                    num = GetDoubleValue("j_fczbz_zj") + GetDoubleValue("j_fczbz_nmysjzjy")
+                    total = GetDoubleValue("j_fczbz_zj") + GetDoubleValue("j_fczbz_nmysjzjy")
                         + GetDoubleValue("j_fczbz_syxxmzc");
                     break;
                 case "j2_4":
-                    num = GetDoubleValue("j_hj_bnfy");
+                    total = GetDoubleValue("j_hj_bnfy");
                     break;
                 case "j2_5":
-                    num = GetDoubleValue("j_zj_zwzjly") + GetDoubleValue("j_zj_zwzjyt")
+                    total = GetDoubleValue("j_zj_zwzjly") + GetDoubleValue("j_zj_zwzjyt")
                         + GetDoubleValue("j_zj_bnhbfx");
                     break;
                 case "j2_6":
-                    num = GetDoubleValue("j_nc_jzchj") + GetDoubleValue("j_hj_jzchj")
+                    total = GetDoubleValue("j_nc_jzchj") + GetDoubleValue("j_hj_jzchj")
                         + GetDoubleValue("j_czzcz_zchj") + GetDoubleValue("j_ssje_zcsyhj");
                     break;
                 case "j2_7":
-                    num = GetDoubleValue("j_sl_zdmj") + GetDoubleValue("j_sl_xsjzmj")
+                    total = GetDoubleValue("j_sl_zdmj") + GetDoubleValue("j_sl_xsjzmj")
                           + GetDoubleValue("j_sl_wdwjymj") + GetDoubleValue("j_sl_xzmj")
                           + GetDoubleValue("j_sl_ts") + GetDoubleValue("j_sl_jsj")
                           + GetDoubleValue("j_sl_js") + GetDoubleValue("j_sl_xyzqc")
@@ -1093,10 +1091,10 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
 
                     break;
                 default:
-                    num = 1;
+                    total = 1;
                     break;
             }
-            return num == 0 ? true : false;
+            return total == 0;
         }
 
         #endregion
@@ -1166,16 +1164,16 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                         && JTableContext.Instance.JTableCellMonitorDic.ContainsKey(Setting.DataTableName)
                         && JTableCellValueChangedHandler != null)
                 {
-                    bool cm = JTableContext.Instance.JTableCellMonitorDic[Setting.DataTableName].ContainsKey(item.DataColumnName);
-                    object cmValue = null;
-                    if (cm)
+                    bool isMonitored = JTableContext.Instance.JTableCellMonitorDic[Setting.DataTableName].ContainsKey(item.DataColumnName);
+                    object actionType = null;
+                    if (isMonitored)
                     {
-                        cmValue = JTableContext.Instance.JTableCellMonitorDic[Setting.DataTableName][item.DataColumnName];
+                        actionType = JTableContext.Instance.JTableCellMonitorDic[Setting.DataTableName][item.DataColumnName];
                     }
                     JTableCellValueChangedHandler(this, new JTableCellValueChanged(this,
                                                  Setting, item, cell.Value,
-                                                 cm,
-                                                 cmValue));
+                                                 isMonitored,
+                                                 actionType));
                 }
             }
         }
@@ -1449,23 +1447,23 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                 this.TopRowChanged += new EventHandler<ViewportEventArgs>(SpreadSheet_TopRowChanged);
                 this.LeftColumnChanged += new EventHandler<ViewportEventArgs>(SpreadSheet_LeftColumnChanged);
 
-                KeyStroke key = new KeyStroke(Key.Tab, ModifierKeys.None);
-                if (this.View.KeyMap.ContainsKey(key))
+                KeyStroke tabKey = new KeyStroke(Key.Tab, ModifierKeys.None);
+                if (this.View.KeyMap.ContainsKey(tabKey))
                 {
-                    this.View.KeyMap[key] = new GrapeCity.Windows.SpreadSheet.UI.SpreadAction(SpreadSheet_TabKeyDown);
+                    this.View.KeyMap[tabKey] = new GrapeCity.Windows.SpreadSheet.UI.SpreadAction(SpreadSheet_TabKeyDown);
                 }
                 else
                 {
-                    this.View.KeyMap.Add(key, new GrapeCity.Windows.SpreadSheet.UI.SpreadAction(SpreadSheet_TabKeyDown));
+                    this.View.KeyMap.Add(tabKey, new GrapeCity.Windows.SpreadSheet.UI.SpreadAction(SpreadSheet_TabKeyDown));
                 }
-                KeyStroke key2 = new KeyStroke(Key.Return, ModifierKeys.None);
-                if (this.View.KeyMap.ContainsKey(key2))
+                KeyStroke enterKey = new KeyStroke(Key.Return, ModifierKeys.None);
+                if (this.View.KeyMap.ContainsKey(enterKey))
                 {
-                    this.View.KeyMap[key2] = new GrapeCity.Windows.SpreadSheet.UI.SpreadAction(SpreadSheet_EnterKeyDown);
+                    this.View.KeyMap[enterKey] = new GrapeCity.Windows.SpreadSheet.UI.SpreadAction(SpreadSheet_EnterKeyDown);
                 }
                 else
                 {
-                    this.View.KeyMap.Add(key2, new GrapeCity.Windows.SpreadSheet.UI.SpreadAction(SpreadSheet_EnterKeyDown));
+                    this.View.KeyMap.Add(enterKey, new GrapeCity.Windows.SpreadSheet.UI.SpreadAction(SpreadSheet_EnterKeyDown));
                 }
                 this.View.MouseLeave += new MouseEventHandler(View_MouseLeave);
                 this.View.MouseEnter += new MouseEventHandler(View_MouseEnter);
@@ -1479,7 +1477,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
         /// <param name="item">处理项对象</param>
         /// <param name="cell">单元格对象</param>
         /// <returns></returns>
-        private bool SetSpeadSheetCellValue(ModelJTableMappingItem item, GrapeCity.Windows.SpreadSheet.Data.Cell cell)
+        private bool SetSpreadSheetCellValue(ModelJTableMappingItem item, GrapeCity.Windows.SpreadSheet.Data.Cell cell)
         {
             bool valid = true;
             switch (item.DataColumnName)
@@ -1527,8 +1525,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                 //激活数值自动转换功能 by Rate
                 if (mcell.Item.Rate > 0 && value != null)
                 {
-                    string valueValue = value.ToString();
-                    if (!string.IsNullOrEmpty(valueValue))
+                    string text = value.ToString();
+                    if (!string.IsNullOrEmpty(text))
                     {
                         double v = 0;
                         if (double.TryParse(value.ToString(), out v))
@@ -1549,7 +1547,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                 if (mcell != null && mcell.TResult != null)
                 {
 
-                    if (!SetSpeadSheetCellValue(mcell.Item, mcell.TResult))
+                    if (!SetSpreadSheetCellValue(mcell.Item, mcell.TResult))
                     {
                         if (!Setting.IsDataCopy && Beldevo.Year_2020_Rep.JTableLibUnity.FenColumnConfigHelper.IsFenColumn(dataColumnName, Mapping.Sign) == true)
                         {
@@ -1578,7 +1576,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
         {
             this.View.StopCellEditing(false);
 
-            const int startColumn = 0;
+            const int firstIndex = 0;
             var lastRow = this.ActiveSheet.ActiveRowIndex;
             var lastColumn = this.ActiveSheet.ActiveColumnIndex;
 
@@ -1602,11 +1600,11 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                     }
                     row++;
                 }
-                row = startColumn;
+                row = firstIndex;
                 column++;
                 if (column == this.ActiveSheet.ColumnCount)
                 {
-                    column = startColumn;
+                    column = firstIndex;
                 }
             } while (!isExist && column < this.ActiveSheet.ColumnCount);
             e.Handled = true;
@@ -1654,7 +1652,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
         private void SpreadSheet_TabKeyDown(object sender, GrapeCity.Windows.SpreadSheet.UI.ActionEventArgs e)
         {
             this.View.StopCellEditing(false);
-            const int startRow = 0;
+            const int firstIndex = 0;
             var lastRow = this.ActiveSheet.ActiveRowIndex;
             var lastColumn = this.ActiveSheet.ActiveColumnIndex;
 
@@ -1678,11 +1676,11 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                     }
                     column++;
                 }
-                column = startRow;
+                column = firstIndex;
                 row++;
                 if (row == this.ActiveSheet.RowCount)
                 {
-                    row = startRow;
+                    row = firstIndex;
                 }
             } while (!isExist && row < this.ActiveSheet.RowCount);
             e.Handled = true;

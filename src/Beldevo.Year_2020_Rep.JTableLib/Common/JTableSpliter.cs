@@ -73,13 +73,13 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
         /// <returns></returns>
         public System.IO.Stream[] AchieveExcel()
         {
-            var streas = new List<System.IO.Stream>();
+            var streams = new List<System.IO.Stream>();
             var uis = viewModel.JTables();
             for (var i = 0; i < uis.Count; i++)
             {
-                streas.AddRange((uis[i] as IJTableBase).AchieveExcel());
+                streams.AddRange((uis[i] as IJTableBase).AchieveExcel());
             }
-            return streas.ToArray();
+            return streams.ToArray();
         }
 
         /// <summary>
@@ -249,10 +249,10 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
         /// <param name="value"></param>
         public void SetValue(string datatableName, string dataColumnName, object value)
         {
-            var its = viewModel.JTables();
-            for (var i = 0; i < its.Count; i++)
+            var uis = viewModel.JTables();
+            for (var i = 0; i < uis.Count; i++)
             {
-                (its[i] as IJTableBase).SetValue(datatableName, dataColumnName, value);
+                (uis[i] as IJTableBase).SetValue(datatableName, dataColumnName, value);
             }
         }
 
@@ -267,8 +267,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                 var uis = viewModel.JTables();
                 for (var i = 0; i < uis.Count; i++)
                 {
-                    var that = uis[i] as IJTableBase;
-                    that.ShowData();
+                    var jtable = uis[i] as IJTableBase;
+                    jtable.ShowData();
                 }
             }
             else
@@ -293,14 +293,14 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                     var createGJCF = true;
                     for (var i = 0; i < uis.Count; i++)
                     {
-                        var that = uis[i] as IJTableBase;
+                        var jtable = uis[i] as IJTableBase;
                         // 国家拆分的压表为gjcfs的结构, 隐藏gjcf为0的
-                        if (that.Setting.DataTableName == data.TableName &&
-                            that.Setting.zxxcfxxlb == zxxcfxxlb &&
-                            that.Setting.gjcf == gjcf &&
-                            that.Setting.Reserved == Reserved)
+                        if (jtable.Setting.DataTableName == data.TableName &&
+                            jtable.Setting.zxxcfxxlb == zxxcfxxlb &&
+                            jtable.Setting.gjcf == gjcf &&
+                            jtable.Setting.Reserved == Reserved)
                         {
-                            that.ShowData(data);
+                            jtable.ShowData(data);
                             createGJCF = false;
                             break; //同一个Spiter不同则压表只有一个page有数据 选择匹配的地区
                         }
@@ -369,7 +369,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
         private JTable CreateGJCFTable(string sourcedqdm, string sourcedqmc, short sourcelsgxdm, string sourcelsgxmc, short gjcf, string bzsm)
         {
             var gjcfSetting = this.Setting.Child.Clone() as JTableSettingItem;
-            gjcfSetting.Name = string.Format("[{2}]{3}{0}-{1}", sourcedqdm, sourcelsgxdm, gjcfSetting.zxxcfxxlb > 0 ? gjcfSetting.zxxcfxxlb : ((JTableSetting)gjcfSetting).XXLBDM, gjcfSetting.Name2);
+            gjcfSetting.Name = string.Format("[{2}]{3}{0}-{1}", sourcedqdm, sourcelsgxdm, gjcfSetting.zxxcfxxlb > 0 ? gjcfSetting.zxxcfxxlb : gjcfSetting.XXLBDM, gjcfSetting.Name2);
             gjcfSetting.Name2 = string.Format("{0}-{1}-{2}", gjcfSetting.Name2, sourcedqdm, sourcelsgxdm);
             gjcfSetting.SourceDQDM = sourcedqdm;
             gjcfSetting.SourceDQMC = sourcedqmc;
@@ -412,10 +412,10 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
             spliter.Focus();
         }
 
-        void viewModel_OnJTableSettingItemChangedHandler(object arg1, JTableSettingItemArgs item)
+        void viewModel_OnJTableSettingItemChangedHandler(object sender, JTableSettingItemArgs e)
         {
             if (OnJTableSettingItemChangedHandler != null)
-                OnJTableSettingItemChangedHandler(this, item);
+                OnJTableSettingItemChangedHandler(this, e);
         }
 
         public void Dispose()

@@ -24,12 +24,12 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Converter
                     case "text":
                         switch (stat.ZXXCFMode)
                         {
-                            case 0:
+                            case (sbyte)ZXXCFMODEEnum.NOT:
                                 break;
-                            case 1:
+                            case (sbyte)ZXXCFMODEEnum.XX:
                                 rs = "自动拆分";
                                 break;
-                            case 2:
+                            case (sbyte)ZXXCFMODEEnum.ZXX:
                                 rs = "手动拆分";
                                 break;
                             default:
@@ -39,12 +39,12 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Converter
                     case "button":
                         switch (stat.ZXXCFMode)
                         {
-                            case 0:
+                            case (sbyte)ZXXCFMODEEnum.NOT:
                                 break;
-                            case 1:
+                            case (sbyte)ZXXCFMODEEnum.XX:
                                 rs = "转换手动拆分";
                                 break;
-                            case 2:
+                            case (sbyte)ZXXCFMODEEnum.ZXX:
                                 rs = "转换自动拆分";
                                 break;
                             default:

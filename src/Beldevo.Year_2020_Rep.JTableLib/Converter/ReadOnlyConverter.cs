@@ -15,8 +15,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Converter
                 return value;
             }
             bool ret = System.Convert.ToBoolean(value);
-            string str = parameter.ToString();
-            switch (str)
+            switch (parameter.ToString())
             {
                 case "text":
                     if (!ret)
