@@ -21,9 +21,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             reporter = ReporterConfigratrue.ReadReport(year, Reporters.gjcf);
             mappings = ReporterConfigratrue.ReadAllMapping(year);
         }
-        public bool Split(JTableSetting jtable,ModelJTableDataState dataState, DataSet ds)
+        public bool Split(JTableSetting setting,ModelJTableDataState dataState, DataSet ds)
         {
-            bool b = false;
+            bool succeeded = false;
 
             List<DataTable> lstTable = new List<DataTable>();
             foreach (DataTable d in ds.Tables)
@@ -41,8 +41,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             DataTable[] arraySourceTables = lstTable.ToArray();
             {
                 JTableCollection collection = new JTableCollection();
-                if (jtable.SettingValues.Count > 0) { jtable.SettingValues.Clear(); }
-                b = collection.Spliter(reporter, jtable, dataState, mappings, arraySourceTables);
+                if (setting.SettingValues.Count > 0) { setting.SettingValues.Clear(); }
+                succeeded = collection.Spliter(reporter, setting, dataState, mappings, arraySourceTables);
                 for (int i = 0; i < arraySourceTables.Length; i++)
                 {
                     DataTable table = arraySourceTables[i];
@@ -55,7 +55,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         ds.Tables.Add(table);
                     }
                 }
-                return b;
+                return succeeded;
             }
         }
     }

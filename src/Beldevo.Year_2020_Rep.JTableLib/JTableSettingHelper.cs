@@ -87,7 +87,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             }
 
             _settingDBList = new List<GenericKV<string, string, string, string, string, string, string, string, string, string>>();
-            string pd = null;
+            string lastPosition = null;
             var dt3 = GemBoxExcelHelper.ExportToDatatable(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $"jtable/{CurrentYear}/setting_jblrdb.xlsx"));
             for (int i = 0; i < dt3.Rows.Count; i++)
             {
@@ -99,11 +99,11 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 kv.Key4 = dr.Get<string>("notfen");
                 kv.Key5 = dr.Get<string>("column" + LastYear);
                 kv.Key6 = dr.Get<string>("column" + CurrentYear);
-                if (dr.Get<string>("position") != null && dr.Get<string>("position").ToString() != "")
+                if (dr.Get<string>("position") != null && dr.Get<string>("position") != "")
                 {
-                    pd = dr.Get<string>("position");
+                    lastPosition = dr.Get<string>("position");
                 }
-                kv.Key7 = pd;
+                kv.Key7 = lastPosition;
                 kv.Key8 = dr.Get<string>("displayposition");
                 kv.Key9 = dr.Get<string>("row_num");
                 kv.Key10 = dr.Get<string>("textvalue");
@@ -376,7 +376,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             {
                 if (item.Key2 == tableName && !string.IsNullOrEmpty(item.Key7))
                 {
-                    if (Int32.Parse(item.Key7.Split(',')[1].ToString()) == column)
+                    if (Int32.Parse(item.Key7.Split(',')[1]) == column)
                     {
                         return true;
                     }
@@ -398,7 +398,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     int rownum = 0;
                     if (!string.IsNullOrEmpty(item.Key7))
                     {
-                        if (Int32.Parse(item.Key7.Split(',')[1].ToString()) == column)
+                        if (Int32.Parse(item.Key7.Split(',')[1]) == column)
                         {
                             if (rownum == 0)
                                 rownum = Int32.Parse(item.Key7.Split(',')[0]);
@@ -420,14 +420,14 @@ namespace Beldevo.Year_2020_Rep.JTableLib
 
         public List<GenericKV<string, string, string, string, string, string, string, string, string>> getFxbInfoList()
         {
-            string tmp = "";
+            string lastTableName = "";
             List<GenericKV<string, string, string, string, string, string, string, string, string>> list = new List<GenericKV<string, string, string, string, string, string, string, string, string>>();
             foreach (var val in _settingFXBDBList)
             {
-                if (tmp != val.Key1)
+                if (lastTableName != val.Key1)
                 {
                     list.Add(val);
-                    tmp = val.Key1;
+                    lastTableName = val.Key1;
                 }
             }
             return list;
@@ -748,18 +748,18 @@ namespace Beldevo.Year_2020_Rep.JTableLib
 
         public List<ModelFXBInfo> SelectByIsJYTable()
         {
-            string a = "";
+            string lastTableName = "";
             List<ModelFXBInfo> list = new List<ModelFXBInfo>();
 
             foreach (var item in _settingFXBDBList)
             {
-                if (a != item.Key1)
+                if (lastTableName != item.Key1)
                 {
-                    ModelFXBInfo twbareaH = new ModelFXBInfo();
-                    twbareaH.TableName = item.Key1;
-                    twbareaH.FXBBH = item.Key2;
-                    list.Add(twbareaH);
-                    a = item.Key1;
+                    ModelFXBInfo fxbInfo = new ModelFXBInfo();
+                    fxbInfo.TableName = item.Key1;
+                    fxbInfo.FXBBH = item.Key2;
+                    list.Add(fxbInfo);
+                    lastTableName = item.Key1;
                 }
             }
 

@@ -117,14 +117,14 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
             if (ReporterSetting != null && _AllMapping == null)
             {
                 _AllMapping = new List<ModelJTableMapping>();
-                List<string> ModelReporterItemNameList = new List<string>();
+                List<string> signs = new List<string>();
                 for (int i = 0; i < ReporterSetting.Tables.Count; i++)
                 {
-                    ModelReporterItemNameList.Add(ReporterSetting.Tables[i].Sign);
+                    signs.Add(ReporterSetting.Tables[i].Sign);
                 }
-                for (int j = 0; j < ModelReporterItemNameList.Count; j++)
+                for (int j = 0; j < signs.Count; j++)
                 {
-                    _AllMapping.Add(ReporterConfigratrue.GetMapping(Year, ModelReporterItemNameList[j]));
+                    _AllMapping.Add(ReporterConfigratrue.GetMapping(Year, signs[j]));
                 }
             }
             return _AllMapping;
@@ -165,10 +165,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
             List<ModelCalculate> Calculates = reporterSetting.Calculates;
             if (Calculates != null)
             {
-                ModelCalculate modelCalculate = null;
                 for (int i = 0; i < Calculates.Count; i++)
                 {
-                    modelCalculate = Calculates[i];
+                    ModelCalculate modelCalculate = Calculates[i];
                     for (int j = 0; j < modelCalculate.Rule.Parameters.Count; j++)
                     {
                         ModelRuleParameter modelRuleParameter = modelCalculate.Rule.Parameters[j];
@@ -181,10 +180,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
             List<ModelTrigger> Triggers = reporterSetting.Triggers;
             if (Triggers != null)
             {
-                ModelTrigger modelTrigger = null;
                 for (int i = 0; i < Triggers.Count; i++)
                 {
-                    modelTrigger = Triggers[i];
+                    ModelTrigger modelTrigger = Triggers[i];
                     for (int j = 0; j < modelTrigger.Rule.Parameters.Count; j++)
                     {
                         ModelRuleParameter modelRuleParameter = modelTrigger.Rule.Parameters[j];
@@ -248,15 +246,15 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
                 ModelJTableMapping TableMaping = ReporterConfigratrue.ReadMapping(JTableSSXMLPath(item.Sign + ".xml"));
                 DataTable tempDataTable = ReporterConfigratrue.MappingToDatatable(TableMaping);
 
-                string TempPath = JTableSSXMLPath(TableMaping.TemplatePath);
-                byte[] TempFileByte = null;
-                using (FileStream fsURL = new FileStream(TempPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))//读取模板流
+                string templatePath = JTableSSXMLPath(TableMaping.TemplatePath);
+                byte[] templateBytes = null;
+                using (FileStream templateStream = new FileStream(templatePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))//读取模板流
                 {
-                    TempFileByte = new byte[fsURL.Length];
-                    fsURL.Read(TempFileByte, 0, TempFileByte.Length);
+                    templateBytes = new byte[templateStream.Length];
+                    templateStream.Read(templateBytes, 0, templateBytes.Length);
                 }
 
-                TempFile.Add(item.Sign, new GenericKV<ModelJTableMapping, DataTable, byte[]>(TableMaping, tempDataTable, TempFileByte));
+                TempFile.Add(item.Sign, new GenericKV<ModelJTableMapping, DataTable, byte[]>(TableMaping, tempDataTable, templateBytes));
             }
         }
 

@@ -102,9 +102,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
 
 				{
 
-					var token2 = stack.Pop();
+					var op = stack.Pop();
 
-					switch (token2)
+					switch (op)
 
 					{
 
@@ -158,9 +158,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
 
 			{
 
-				var token2 = stack.Pop();
+				var op = stack.Pop();
 
-				switch (token2)
+				switch (op)
 
 				{
 

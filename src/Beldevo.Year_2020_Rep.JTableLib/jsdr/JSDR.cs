@@ -16,7 +16,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
     public class JSDR
     {
         IDALJTable jtableDal;
-        List<GenericKV<string, string, double>> KV = new List<GenericKV<string, string, double>>();
+        List<GenericKV<string, string, double>> columnValues = new List<GenericKV<string, string, double>>();
         IList<jsdrMappingRule> rules;
         private log4net.ILog Log = log4net.LogManager.GetLogger("JSDR");
 
@@ -40,8 +40,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
         void parseSettingFile(string settingFilePath)
         {
             ExcelFile settingFile = GemBox.Spreadsheet.ExcelFile.Load(settingFilePath);
-            var rules = settingFile.Worksheets[0].Rows;
-            using (var itor = rules.GetEnumerator())
+            var rows = settingFile.Worksheets[0].Rows;
+            using (var itor = rows.GetEnumerator())
             {
                 if (itor.MoveNext())
                 {
@@ -96,8 +96,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
                         if (isSucceed)
                         {
                             Common.JTable jtable = dic_jTable[rule.JYJF_Table];
-                            int lsgx = ((JTableLibUnity.Model.JTableSetting)jtable.Setting).LSGXDM;
-                            int xxlx = ((JTableLibUnity.Model.JTableSetting)jtable.Setting).XXLBDM;
+                            int lsgx = jtable.Setting.LSGXDM;
+                            int xxlx = jtable.Setting.XXLBDM;
                             if (!string.IsNullOrEmpty(rule.JYJF_Table))
                             {
                                 switch (rule.JYJF_Table)
@@ -184,11 +184,10 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
             schoolInfoArr.Add(modelSchool.CXFLDM.ToString());
 
             //在所有岗导入单位信息
-            IDALJTable jtableDal = DALResolver.Instance.Resolve<IDALJTable>();
-            jtableDal.InsertJSDR(jTables, schoolInfoArr);
+            DALResolver.Instance.Resolve<IDALJTable>().InsertJSDR(jTables, schoolInfoArr);
 
             //计算所有数据第一步
-            KV.Clear();
+            columnValues.Clear();
             foreach (var rule in rules)
             {
                 var tableName = jTables.FirstOrDefault(x => x == rule.JYJF_Table);
@@ -207,7 +206,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
                                 dbValue = value * 100;
                             else
                                 dbValue = value;
-                            KV.Add(new GenericKV<string, string, double>(tableName, rule.jyjf_Column, dbValue));
+                            columnValues.Add(new GenericKV<string, string, double>(tableName, rule.jyjf_Column, dbValue));
                         }
                     }
                     catch (Exception)
@@ -219,7 +218,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
 
             string xxdm = modelSchool.XXDM == null ? null : modelSchool.XXDM.Replace("'", "''");
             StringBuilder sb = new StringBuilder();
-            foreach (var it in KV)
+            foreach (var it in columnValues)
             {
                 if (modelSchool.XXLBDM == 412 || modelSchool.XXLBDM == 414 || modelSchool.XXLBDM == 415)
                     sb.AppendFormat("UPDATE {0} SET {1}={2} where dwdm='{3}' and zxxcfxxlb={4};", it.Key1, it.Key2, it.Key3, xxdm, modelSchool.XXLBDM);
@@ -277,8 +276,8 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
 
             string fileName = settingFilePath.Replace("formal", "");
             var settingFile = GemBox.Spreadsheet.ExcelFile.Load(fileName);
-            var rules = settingFile.Worksheets[0].Rows;
-            using (var itor = rules.GetEnumerator())
+            var rows = settingFile.Worksheets[0].Rows;
+            using (var itor = rows.GetEnumerator())
             {
                 if (itor.MoveNext())
                 {
@@ -286,14 +285,14 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
                     while (itor.MoveNext())
                     {
                         var ervCurrent = itor.Current;
-                        if (ervCurrent.Cells[2].Value != null)
+                        if (ervCurrent.Cells[jsdrMappingRule.ColJsSrc].Value != null)
                         {
                             try
                             {
-                                string originalFormula = ervCurrent.Cells[2].Value.ToString();
+                                string originalFormula = ervCurrent.Cells[jsdrMappingRule.ColJsSrc].Value.ToString();
                                 string formatedFormula = GetFormatedFormula(originalFormula, dicst_bycode);
 
-                                ervCurrent.Cells[2].Value = formatedFormula;
+                                ervCurrent.Cells[jsdrMappingRule.ColJsSrc].Value = formatedFormula;
                             }
                             catch
                             {
@@ -339,9 +338,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
 
             for (int i = 0; i < items.Count; i++)
             {
-                string unFormatedStr = GetUnFolded(items[i], ops[i], nameToSheet);
-                if (!string.IsNullOrEmpty(unFormatedStr))
-                    sb.Append(unFormatedStr);
+                string unfolded = GetUnFolded(items[i], ops[i], nameToSheet);
+                if (!string.IsNullOrEmpty(unfolded))
+                    sb.Append(unfolded);
             }
 
             return sb.Length == 0 ? null : sb.ToString().TrimStart('+');
@@ -357,7 +356,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
         Tuple<int, int> GetDataStartPosition(string sheetname, Dictionary<string, ExcelWorksheet> nameToSheet, string rowName, string colName)
         {
             ExcelWorksheet sheet = nameToSheet[sheetname];
-            int right = -1, column = -1;
+            int row = -1, column = -1;
             rowName = rowName.Replace("\"", "");
             bool isfinded = false;
 
@@ -376,7 +375,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
                         {
                             if (sheet.Rows[k].Cells[j].Value != null && sheet.Rows[k].Cells[j].Value.ToString().Trim() == rowName)
                             {
-                                right = k;
+                                row = k;
                                 isfinded = true;
                                 break;
                             }
@@ -409,7 +408,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
                     }
                 }
             }
-            return Tuple.Create(right, column);
+            return Tuple.Create(row, column);
         }
 
         /// <summary>

@@ -79,9 +79,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
 
         {
 
-            int result = configLineNumber;
-
-            return result;
+            return configLineNumber;
 
         }
 
@@ -115,15 +113,15 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
 
                 {
 
-                    JSDRLineModel i = new JSDRLineModel();
+                    JSDRLineModel lineModel = new JSDRLineModel();
 
-                    i.SheetName = excelRow.Cells[0].Value.ToString();
+                    lineModel.SheetName = excelRow.Cells[0].Value.ToString();
 
-                    i.ConfigLineNum = Convert.ToInt32(excelRow.Cells[1].Value);
+                    lineModel.ConfigLineNum = Convert.ToInt32(excelRow.Cells[1].Value);
 
 
 
-                    sl.Add(i.SheetName, i);
+                    sl.Add(lineModel.SheetName, lineModel);
 
                 }
 

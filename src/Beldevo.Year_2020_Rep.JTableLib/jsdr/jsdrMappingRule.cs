@@ -93,7 +93,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.jsdr
                         }
                         else if (!double.TryParse(textraw, out convertedValue))
                         {
-                            throw new ArgumentException("解析决算Excel出错, 请检查Excel内容\n单元格:" + ((JS_Cell)item).ToString());
+                            throw new ArgumentException("解析决算Excel出错, 请检查Excel内容\n单元格:" + item.ToString());
                         }
                     }
                     else
