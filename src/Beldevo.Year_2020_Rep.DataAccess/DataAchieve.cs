@@ -36,16 +36,16 @@ namespace Beldevo.Year_2020_Rep.DataAccess
                     ? ReporterConfigratrue.MappingToDatatable(ReporterConfigratrue.ReadMapping(mappingPath))
                     : new DataTable();
                 table.TableName = name;
-                DataTable rows = DataBaseHelper.ExecuteDataTable(string.Format("SELECT * FROM {0} WHERE dwdm=@p0", name), dwdm);
-                foreach (DataColumn column in rows.Columns)
+                DataTable stored = DataBaseHelper.ExecuteDataTable(string.Format("SELECT * FROM {0} WHERE dwdm=@p0", name), dwdm);
+                foreach (DataColumn column in stored.Columns)
                 {
                     if (!table.Columns.Contains(column.ColumnName))
                         table.Columns.Add(column.ColumnName, column.DataType);
                 }
-                foreach (DataRow row in rows.Rows)
+                foreach (DataRow row in stored.Rows)
                 {
                     DataRow newRow = table.NewRow();
-                    foreach (DataColumn column in rows.Columns)
+                    foreach (DataColumn column in stored.Columns)
                     {
                         newRow[column.ColumnName] = row[column];
                     }

@@ -61,7 +61,7 @@ namespace Beldevo.Year_2020_Rep.JTableLibCollection
         private ObservableCollection<JTableSettingItem> CreateItems(ModelReporter reporter, JTableSetting setting, ModelJTableDataState dataState, bool readOnly)
         {
             var items = new ObservableCollection<JTableSettingItem>();
-            sbyte mode = dataState == null ? (sbyte)0 : dataState.ZXXCFMode;
+            sbyte mode = dataState == null ? (sbyte)ZXXCFMODEEnum.NOT : dataState.ZXXCFMode;
             var xxlbs = new List<GenericKV<short, string>>() { new GenericKV<short, string>(setting.XXLBDM, setting.XXLB) };
             int[] parts;
             if (mode > 0 && JTableZXXCFHelper.xxlbdmcf.TryGetValue(setting.XXLBDM, out parts))
@@ -84,7 +84,7 @@ namespace Beldevo.Year_2020_Rep.JTableLibCollection
                     item.XXLB = xxlbs[k].Key2;
                     item.zxxcfxxlb = xxlbs[k].Key1;
                     //按比例拆分时学段表由拆分得出, 按报表拆分时全校表由各学段汇总得出
-                    item.ReadOnly = readOnly || (mode == 1 && !whole) || (mode == 2 && whole && xxlbs.Count > 1);
+                    item.ReadOnly = readOnly || (mode == (sbyte)ZXXCFMODEEnum.XX && !whole) || (mode == (sbyte)ZXXCFMODEEnum.ZXX && whole && xxlbs.Count > 1);
                     if (table.IsGJCF)
                     {
                         item.Child = item.Clone() as JTableSettingItem;
@@ -132,7 +132,7 @@ namespace Beldevo.Year_2020_Rep.JTableLibCollection
             }
             short xxlbdm = setting.XXLBDM;
             double[] ratios = new double[parts.Length];
-            if (dataState.ZXXCFMode == 1)
+            if (dataState.ZXXCFMode == (sbyte)ZXXCFMODEEnum.XX)
             {
                 DataRow students = FindRow(datas, "j2_1", row => IsWhole(row, xxlbdm) && row.Get<short>("gjcf") == 0 && row.Get<int>("reserved") == 0);
                 double total = 0;
@@ -175,12 +175,12 @@ namespace Beldevo.Year_2020_Rep.JTableLibCollection
                         if (parts[i] <= 0) { continue; }
                         short code = (short)parts[i];
                         partRows[i] = FindRow(datas, table.TableName, row => row.Get<short>("zxxcfxxlb") == code && row.Get<short>("gjcf") == gjcf && row.Get<int>("reserved") == reserved);
-                        if (partRows[i] == null && dataState.ZXXCFMode == 1)
+                        if (partRows[i] == null && dataState.ZXXCFMode == (sbyte)ZXXCFMODEEnum.XX)
                         {
                             partRows[i] = AddPartRow(whole, code);
                         }
                     }
-                    if (dataState.ZXXCFMode == 1)
+                    if (dataState.ZXXCFMode == (sbyte)ZXXCFMODEEnum.XX)
                     {
                         Distribute(whole, partRows, ratios, columns);
                     }

@@ -22,7 +22,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
             Title = title;
             yes.Content = yesText;
             no.Content = noText;
-            sigle.IsChecked = true;
+            standalone.IsChecked = true;
         }
 
         public string Message
@@ -36,7 +36,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib.Common
         /// </summary>
         public bool IsSigle
         {
-            get { return sigle.IsChecked == true; }
+            get { return standalone.IsChecked == true; }
         }
 
         private void RadioButton_Checked(object sender, RoutedEventArgs e)
