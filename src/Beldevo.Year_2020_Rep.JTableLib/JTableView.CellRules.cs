@@ -9,6 +9,7 @@ using Beldevo.Year_2020_Rep.Unity;
 using Beldevo.Year_2020_Rep.JTableLibUnity;
 using Beldevo.Year_2020_Rep.JTableLib.Common;
 using Beldevo.Year_2020_Rep.JTableLibUnity.Model;
+using Beldevo.Year_2020_Rep.Model;
 using System.Windows.Markup;
 using Beldevo.Year_2020_Rep.DataAccess;
 using RulesEngine;
@@ -87,7 +88,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 MessageBox.Show(sb.ToString() + "\n缺少对应的非同级");
                 return false;
             }
-            if (JTableContext.Instance.DataState.ZXXCFMode == 1)
+            if (JTableContext.Instance.DataState.ZXXCFMode == (sbyte)ZXXCFMODEEnum.XX)
             {
                 var ycs = new List<GenericKV<string, short>>();
                 var ycdfs = viewModel.JTableFindAll((itor) =>
@@ -124,7 +125,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     }
                 }
             }
-            else if (JTableContext.Instance.DataState.ZXXCFMode == 2)
+            else if (JTableContext.Instance.DataState.ZXXCFMode == (sbyte)ZXXCFMODEEnum.ZXX)
             {
                 var ycfs = new List<GenericKV<string, short>>();
                 var ycfss = viewModel.JTableFindAll((itor) =>

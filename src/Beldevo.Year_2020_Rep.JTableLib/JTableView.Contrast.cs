@@ -259,7 +259,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                         this.isSelectedTree = true;
                     }
                 };
-                this.FindTreeViewItem2(this.tree2.ItemContainerGenerator, itemsSource, action);
+                this.FindTreeViewItemUntilSelected(this.tree2.ItemContainerGenerator, itemsSource, action);
             }
         }
 

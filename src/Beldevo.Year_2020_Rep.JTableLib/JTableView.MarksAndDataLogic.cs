@@ -257,7 +257,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             /*
              * 一般单位不拆分部门 或一般单位拆分部门
              */
-            if (JTableContext.Instance.DataState.ZXXCFMode == 1)//名单排除的一般单位
+            if (JTableContext.Instance.DataState.ZXXCFMode == (sbyte)ZXXCFMODEEnum.XX)//名单排除的一般单位
             {
                 #region
                 var keysCF = new List<GenericKV<string, short>>();
@@ -305,7 +305,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 }
                 #endregion
             }
-            else if (JTableContext.Instance.DataState.ZXXCFMode == 2)// 一般单位拆分
+            else if (JTableContext.Instance.DataState.ZXXCFMode == (sbyte)ZXXCFMODEEnum.ZXX)// 一般单位拆分
             {
                 #region  拆分完成后，所有的学校类别代码都要拆分
                 var keysCF = new List<GenericKV<string, short>>();

@@ -73,7 +73,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
         /// <param name="generator"></param>
         /// <param name="items"></param>
         /// <param name="actionHandler"></param>
-        private void FindTreeViewItem2(ItemContainerGenerator generator, System.Collections.ObjectModel.ObservableCollection<JTableNode> items,
+        private void FindTreeViewItemUntilSelected(ItemContainerGenerator generator, System.Collections.ObjectModel.ObservableCollection<JTableNode> items,
            Action<TreeViewItem, JTableNode> actionHandler)
         {
             if (generator == null || items == null)
@@ -101,7 +101,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     {
                         tvi.UpdateLayout();
                     }
-                    FindTreeViewItem2(tvi.ItemContainerGenerator, tvi.ItemsSource as System.Collections.ObjectModel.ObservableCollection<JTableNode>,
+                    FindTreeViewItemUntilSelected(tvi.ItemContainerGenerator, tvi.ItemsSource as System.Collections.ObjectModel.ObservableCollection<JTableNode>,
                                             actionHandler);
                 }
             }
