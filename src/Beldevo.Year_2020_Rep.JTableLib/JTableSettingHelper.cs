@@ -569,10 +569,10 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             DataTable dt = null;
 
             var basicPath = $"FileData/{CurrentYear}/fxbjy/fxbjy_{dqdm}.xlsx";
-            bool exportFlag = false;
+            bool isFallbackFile = false;
             if (!File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, basicPath)))
             {
-                exportFlag = true;
+                isFallbackFile = true;
                 var fileName = string.Empty;
                 // 省
                 if (dqdm.Length == 2)
@@ -594,7 +594,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
             dt = GemBoxExcelHelper.ExportToDatatable(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, basicPath));
             if (!basicTableDic.ContainsKey(basicPath) && dt != null)
             {
-                if (exportFlag)
+                if (isFallbackFile)
                 {
                     basicTableDic.Add(basicPath, dt);
                 }

@@ -453,7 +453,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     jtable.Init(it);
                 }
                 jtable.JTableCellValueChangedHandler += new EventHandler<JTableCellValueChanged>(this.ChildrenJTableCellValueChangedHandler);
-                this.IJTableBaseList.Add(jtable);
+                this.jtableBaseList.Add(jtable);
                 Control child = jtable as Control;
                 child.Visibility = Visibility.Hidden;
                 viewModel.AddChild(child);

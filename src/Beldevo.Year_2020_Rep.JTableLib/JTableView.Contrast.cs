@@ -30,7 +30,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
     {
         private static JSDR import = null;
         private static JSDR importgx = null;
-        private static string backSign = string.Empty;
+        private static string backFormulaDWDM = string.Empty;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -176,7 +176,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 this.restoreOrgData();
                 this.isOpenContrast.IsChecked = false;
             }
-            if (!string.IsNullOrEmpty(backSign) && (backSign != this.viewModel.SelectedJTable.Setting.DWDM))
+            if (!string.IsNullOrEmpty(backFormulaDWDM) && (backFormulaDWDM != this.viewModel.SelectedJTable.Setting.DWDM))
             {
                 this.backFormula = new Dictionary<string, string>();
             }
@@ -187,7 +187,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                 {
                     item = (this.viewModel.JTables()[i] as JTableSpliter).AchieveJTables()[0] as JTable;
                 }
-                backSign = item.Setting.DWDM;
+                backFormulaDWDM = item.Setting.DWDM;
                 foreach (ModelJTableMappingItem mappingItem in (from j in item.Mapping.Items
                     where j.ExcelPosition != null
                     select j).ToList<ModelJTableMappingItem>())

@@ -53,9 +53,9 @@ namespace Beldevo.Year_2020_Rep.JTableLib
         /// </summary>
         public void Dispose()
         {
-            for (int i = 0; i < IJTableBaseList.Count; i++)
+            for (int i = 0; i < jtableBaseList.Count; i++)
             {
-                IJTableBase ijtableBase = IJTableBaseList[i];
+                IJTableBase ijtableBase = jtableBaseList[i];
                 if (ijtableBase is JTableSpliter)
                 {
                     JTableSpliter spliter = ijtableBase as JTableSpliter;
@@ -69,7 +69,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
                     jtable.CellEnterEvent -= Instance_OnCellSelectedHandler;
                 }
                 ijtableBase.Dispose();
-                IJTableBaseList[i] = null;
+                jtableBaseList[i] = null;
             }
             viewModel.jTableOuter.Children.Clear();
             viewModel.jTableOuter = null;

@@ -255,7 +255,7 @@ namespace Beldevo.Year_2020_Rep.JTableLib
         #region 后台数据显示标签
 
         //强助记下后台数据显示
-        private List<IJTableBase> IJTableBaseList = new List<IJTableBase>();
+        private List<IJTableBase> jtableBaseList = new List<IJTableBase>();
 
         #endregion
 
